@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml.Linq;
+using System.Xml;
+using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
+using System.Security.Cryptography;
+using System.Management;
+using System.Runtime.CompilerServices;
+using System.Diagnostics;
+using System.Xml.Schema;
+using ICSharpCode.SharpZipLib.Core;
+using Microsoft.Win32;
+
+namespace Scout.Common14 {
+	public static class XmlHelper {
+
+		/// <summary>
+		/// Returns false for text that is not relevant and for text that fails to parse, so callers
+		/// never see a parse exception.
+		/// </summary>
+		public static Boolean IsXml(this String xml) {
+			if (xml.IsRelevant()) {
+
+				try {
+					XDocument.Parse(xml);
+					return true;
+				} catch (Exception exc) {
+                    exc.Trace();
+					return false;
+				}
+
+			} else {
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Returns default(T) instead of throwing when the XML is malformed or does not match T
+		/// under the given root element name.
+		/// </summary>
+		public static T ToObject<T>(String xml, String rootElementName) {
+			var ret = default(T);
+
+			try {
+				using (var stream = new StringReader(xml)) {
+					using (var reader = new XmlTextReader(stream)) {
+						try {
+							var xmlRoot = new System.Xml.Serialization.XmlRootAttribute();
+							xmlRoot.ElementName = rootElementName;
+							var serializer = new System.Xml.Serialization.XmlSerializer(typeof(T), xmlRoot);
+							ret = (T)serializer.Deserialize(reader);
+						} catch (InvalidOperationException) {
+							return ret;
+						}
+					}
+				}
+			} catch (Exception) {
+			}
+
+			return ret;
+		}
+
+		/// <summary>
+		/// Pretty-prints with two-space indents, CRLF line breaks and one attribute per line.
+		/// </summary>
+		public static String Beautify(this XmlDocument doc) {
+			StringBuilder sb = new StringBuilder();
+
+			XmlWriterSettings settings = new XmlWriterSettings() {
+				OmitXmlDeclaration = false,
+				Encoding = Encoding.UTF8,
+				Indent = true,
+				IndentChars = "  ",
+				NewLineChars = "\r\n",
+				NewLineOnAttributes = true,
+				NewLineHandling = NewLineHandling.Replace
+			};
+
+			using (XmlWriter writer = XmlWriter.Create(sb, settings)) {
+				doc.Save(writer);
+			}
+
+			return sb.ToString();
+		}
+
+	}
+		
+	public static class ZipHelper {
+
+		/// <summary>
+		/// Zips only the top-level files of the directory, not its subdirectories, and returns the
+		/// files that were included.
+		/// </summary>
+		public static IEnumerable<FileInfo> Compress(DirectoryInfo directory, FileInfo dest) {
+			var files = directory.GetFiles();
+
+			Compress(files, dest);
+
+			return files;
+		}
+
+		public static void Compress(IEnumerable<FileInfo> files, FileInfo dest) {
+			// Create truncates any existing archive at dest.
+			var outStream = new ZipOutputStream(dest.Create());
+
+			outStream.SetLevel(3);
+
+			foreach (var file in files) {
+				// Entries use only the file name, so files with the same name from different
+				// folders would collide inside the archive.
+				var entry = new ZipEntry(file.Name) {
+					DateTime = file.LastWriteTimeUtc,
+					Size = file.Length
+				};
+
+				outStream.PutNextEntry(entry);
+
+				var buffer = new Byte[4096];
+
+				using (var fileStream = file.OpenRead()) {
+					StreamUtils.Copy(fileStream, outStream, buffer);
+				}
+
+				outStream.CloseEntry();
+			}
+
+			// Makes Close also close the underlying file stream that dest.Create opened.
+			outStream.IsStreamOwner = true;
+			outStream.Close();
+		}
+
+		public static void CompressDirectory(DirectoryInfo directory, FileInfo dest) {
+			var zip = new FastZip {
+				CreateEmptyDirectories = true
+			};
+
+			// Recursive, and the empty filter includes every file.
+			zip.CreateZip(dest.FullName, directory.FullName, true, "");
+		}
+
+		public static void Compress(FileInfo file, FileInfo dest) {
+			Compress(new List<FileInfo>() { file }, dest);
+		}
+
+		public static void Compress(String fileName, String fileContent, FileInfo dest) {
+			var outStream = new ZipOutputStream(dest.Create());
+
+			outStream.SetLevel(3);
+
+			outStream.PutNextEntry(new ZipEntry(fileName));
+
+			var buffer = new Byte[4096];
+
+			using (var stream = fileContent.CreateStream()) {
+				StreamUtils.Copy(stream, outStream, buffer);
+			}
+
+			outStream.CloseEntry();
+			outStream.IsStreamOwner = true;
+			outStream.Close();
+
+		}
+
+		public static void Uncompress(FileInfo srce, DirectoryInfo dest) {
+			ZipFile file = null;
+
+			try {
+				file = new ZipFile(File.OpenRead(srce.FullName));
+
+				// The trailing separator keeps a sibling such as "out2" from passing the prefix
+				// check for "out".
+				String destRoot = Path.GetFullPath(dest.FullName);
+				if (!destRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
+					destRoot += Path.DirectorySeparatorChar;
+
+				foreach (ZipEntry entry in file) {
+					if (entry.IsFile) {
+						String entryFileName = entry.Name;
+						Byte[] buffer = new Byte[4096];
+
+						String fullZipToPath = Path.GetFullPath(Path.Combine(destRoot, entryFileName));
+						// Skips any entry whose resolved path falls outside dest, for example one
+						// named "..\x".
+						if (!fullZipToPath.StartsWith(destRoot, StringComparison.OrdinalIgnoreCase))
+							continue;
+
+						Stream zipStream = file.GetInputStream(entry);
+
+						String directoryName = Path.GetDirectoryName(fullZipToPath);
+						if (directoryName.Length > 0)
+							Directory.CreateDirectory(directoryName);
+
+						using (var fs = File.Create(fullZipToPath)) {
+							StreamUtils.Copy(zipStream, fs, buffer);
+						}
+					}
+				}
+			} finally {
+				if (file != null) {
+					file.IsStreamOwner = true;
+					file.Close();
+				}
+			}
+		}
+		
+		public static Boolean IsZip(FileInfo file) {
+			try {
+				using (var sample = new ZipFile(file.FullName)) {
+					return sample.TestArchive(true);
+				}
+			} catch {
+				return false;
+
+			}
+		}
+
+		/// <summary>
+		/// Returns false for an archive that fails the test. Unlike IsZip, a file that cannot be
+		/// opened throws here.
+		/// </summary>
+		public static Boolean IsPasswordProtected(FileInfo file) {
+			using (var sample = new ZipFile(file.FullName)) {
+				if (sample.TestArchive(true)) {
+					foreach (ZipEntry entry in sample) {
+						if (entry.IsCrypted)
+							return true;
+					}
+				}
+			}
+
+			return false;
+		}
+
+	}
+
+}

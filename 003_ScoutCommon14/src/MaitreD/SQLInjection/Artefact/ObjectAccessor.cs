@@ -1,0 +1,118 @@
+using Amazon;
+using Amazon.S3;
+using Amazon.S3.IO;
+using Amazon.S3.Model;
+using Scout.Common14.MaitreD;
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using Scout.Common14.Aws;
+
+namespace Scout.Common14.MaitreD.SQLInjection.Artefact
+{
+    /// <summary>
+    /// Local file side of a maitred-sqlinjection artefact; the fiscal date comes from the file
+    /// name.
+    /// </summary>
+    public class W32Info : Scout.Common14.Aws.W32Info, IFiscalDate
+	{
+        /// <summary>
+        /// Should be used in upload scenario
+        /// </summary>
+        public W32Info(String bucketName, Guid objectContextId, Guid objectWorkspaceId, Guid ObjectId, Guid objectGroupId, FileInfo file, String fileHash) : base("artefact", "maitred-sqlinjection", bucketName, objectContextId, objectWorkspaceId, ObjectId, objectGroupId, file, fileHash) { }
+
+        /// <summary>
+        /// Null when the file name does not start with a valid yyyyMMdd date; parse errors are
+        /// swallowed.
+        /// </summary>
+        public DateTime? ObjectFiscalDate
+        {
+            get
+            {
+                try
+                {
+                    return Helper.ExtractFiscalDate(FileName);
+                }
+                catch
+                {
+                    // do nothing
+                }
+
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Upload object to S3
+        /// </summary>
+        /// <param name="client"></param>
+        /// <returns></returns>
+        public S3Info Upload(AmazonS3Client client)
+        {
+            // Uploaded without zipping, unlike the sales shapes.
+            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, metas: Metas.ToAwsMetas());
+            return new S3Info(metaS3Info, null);
+        }
+	}
+
+	/// <summary>
+	/// Cloud side of a maitred-sqlinjection artefact.
+	/// </summary>
+	public class S3Info : Scout.Common14.Aws.S3Info, IFiscalDate
+	{
+        public S3Info(S3FileInfo file, MetadataCollection metas) : base("artefact", "maitred-sqlinjection", file, metas) { }
+		public S3Info(AmazonS3Client s3Client, String bucket, String objectKey) : base("artefact", "maitred-sqlinjection", s3Client, bucket, objectKey) { }
+
+		public DateTime? ObjectFiscalDate
+		{
+			get
+			{
+				try
+				{
+					return Helper.ExtractFiscalDate(FileName);
+                }
+				catch { 
+                    // do nothing
+                }
+
+				return null;
+			}
+		}
+
+		public W32Info Download(AmazonS3Client client, FileInfo file)
+		{
+			return null;
+		}
+
+		public W32Info Download(AmazonS3Client client)
+		{
+			return Download(client, Win32Helper.GetTempDirectory());
+		}
+
+		/// <summary>
+		/// The file is saved under FileName so the local path built below matches it.
+		/// </summary>
+		public W32Info Download(AmazonS3Client client, DirectoryInfo directory)
+		{
+			AwsHelper.S3_Download(client, BucketName, AwsObjectKeyBucketless, directory, new AwsHelperS3Download2FileConfig
+			{
+                Unzip = false,
+                FileNameOverride = FileName
+			});
+
+			// check local success
+			var local = new FileInfo(Path.Combine(directory.FullName, FileName));
+
+			// The .Value calls throw if any of the object ids are unset on this object.
+			return new W32Info(BucketName, ObjectContextId.Value, ObjectWorkspaceId.Value, ObjectId.Value, ObjectGroupId.Value, local, FileHash);
+		}
+	}
+
+    public class Message
+    {
+        public String BucketName { get; set; }
+        public Guid ContextId { get; set; }
+        public String ObjectKey { get; set; }
+        public String Shape { get; set; }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+
+namespace Scout.Common14.Pipe
+{
+  public enum State
+  {
+    Stopped,
+    Running
+  }
+
+  public interface ISource
+  {
+    /// <summary>
+    /// Each file raised by a source is answered with a digest result.
+    /// </summary>
+    event Func<Enpoint.FileDigestData, Enpoint.FileDigestResult> OnFile;
+  }
+
+  public interface IDestination
+  {
+    /// <summary>
+    /// Receives both the original file and the file to store under the key.
+    /// </summary>
+    Enpoint.FileDigestResult OnFile(string key, FileInfo origin, FileInfo file);
+  }
+
+  public interface IEndpoint
+  {
+    void Start();
+    void Stop();
+  }
+}

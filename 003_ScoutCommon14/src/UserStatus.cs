@@ -1,0 +1,21 @@
+namespace Scout.Common14
+{
+  /// <summary>
+  /// Levels at which job worker traces are identified.
+  /// </summary>
+  public enum JobWorkerTraceIdents
+  {
+    Scheduler,
+    Chain,
+    Job,
+    ConcerningJob
+  }
+
+  public enum UserStatus
+  {
+    Info,
+    Warning,
+    Error,
+    Success
+  }
+}
