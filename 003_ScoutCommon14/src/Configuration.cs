@@ -31,7 +31,7 @@ namespace Scout.Common14
     [System.ComponentModel.Description("Français")]
     frCa,
     [System.ComponentModel.Description("English")]
-    enUS
+    English
   }
 
 }

@@ -32,6 +32,19 @@ namespace Scout.Common14
         }
     }
 
+    /// <summary>
+    /// Carries a per-member display name for enum values, read back by GetDisplayName.
+    /// </summary>
+    public class NameAttribute : Attribute
+    {
+        public string Name { get; set; }
+
+        public NameAttribute(string name)
+        {
+            Name = name;
+        }
+    }
+
     public static class BuilderHelper
     {
         /// <summary>

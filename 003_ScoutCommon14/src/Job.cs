@@ -8,6 +8,7 @@ namespace Scout.Common14
     public abstract class QuartzJob : IJob
     {
         public abstract void Execute(IJobExecutionContext context);
+        System.Threading.Tasks.Task IJob.Execute(IJobExecutionContext context) { Execute(context); return System.Threading.Tasks.Task.CompletedTask; }
 
         /// <summary>
         /// Each of these properties returns null when the type has no matching attribute.

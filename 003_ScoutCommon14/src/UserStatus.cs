@@ -13,7 +13,7 @@ namespace Scout.Common14
 
   public enum UserStatus
   {
-    Info,
+    Information,
     Warning,
     Error,
     Success

@@ -35,11 +35,11 @@ namespace Scout.Common14.Aws
         {
             Id = id;
             this.AwsHelper = new AwsHelper(
-                 awsAccessKey: config.AccessKey,
-                 awsSecretKey: config.SecretKey,
-                 awsRegion: config.Region,
-                 awsBucketName: config.Bucket,
-                 userAgentProvider: () => UserAgent,
+                 accessKey: config.AccessKey,
+                 secretKey: config.SecretKey,
+                 region: config.Region,
+                 s3Bucket: config.Bucket,
+                 s3UserAgentProvider: () => UserAgent,
                  s3KeyModifier: PathOf);
             this.AwsConfig = config;
         }

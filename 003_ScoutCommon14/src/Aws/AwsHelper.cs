@@ -218,17 +218,21 @@ namespace Scout.Common14.Aws
             T obj = null;
             try
             {
-                var result = S3Client.BeginGetObject(request, null, null);
-                // The asynchronous call is blocked on at once, so this method is synchronous for
-                // the caller.
-                result.AsyncWaitHandle.WaitOne();
-
-                var s3Result = result as Amazon.Runtime.Internal.RuntimeAsyncResult;
-                if (s3Result.Exception != null)
+                GetObjectResponse response = null;
+                AmazonServiceException s3Exception = null;
+                try
+                {
+                    response = S3Client.GetObject(request);
+                }
+                catch (AmazonServiceException e)
+                {
+                    s3Exception = e;
+                }
+                if (s3Exception != null)
                 {
                     // Only a not-found answer is treated specially; any other service failure is
                     // rethrown and ends up wrapped below.
-                    if ((s3Result.Exception as AmazonServiceException).StatusCode == HttpStatusCode.NotFound)
+                    if (s3Exception.StatusCode == HttpStatusCode.NotFound)
                     {
                         // Facultative defaults to true, so a missing object yields null unless the
                         // caller explicitly sets it to false.
@@ -243,12 +247,11 @@ namespace Scout.Common14.Aws
                     }
                     else
                     {
-                        throw s3Result.Exception;
+                        throw s3Exception;
                     }
                 }
                 else
                 {
-                    var response = s3Result.Response as GetObjectResponse;
                     var temp = Win32Helper.GetTempFile(Path.GetFileName(key));
                     response.WriteResponseStreamToFile(temp.FullName);
 

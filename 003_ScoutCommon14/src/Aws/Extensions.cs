@@ -9,7 +9,6 @@ using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using Amazon.SQS;
 using Amazon.SQS.Model;
-using Scout.Common14.Tickless2;
 using System.Net;
 
 using Newtonsoft.Json.Linq;

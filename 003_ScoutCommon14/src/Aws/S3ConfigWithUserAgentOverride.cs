@@ -46,14 +46,14 @@ namespace Scout.Common14.Aws
         {
             StaticUserAgent = userAgent;
 
-            var harmony = Harmony.HarmonyInstance.Create("com.restock.posadapter.common");
+            var harmony = new HarmonyLib.Harmony("com.restock.posadapter.common");
 
-            var original = typeof(Amazon.Util.Internal.InternalSDKUtils).GetMethod("BuildUserAgentString");
+            var original = typeof(Amazon.Util.Internal.InternalSDKUtils).GetMethod("BuildUserAgentString", new[] { typeof(string) });
             var post = typeof(S3ConfigWithUserAgentOverride).GetMethod("Post");
 
             harmony.Patch(
                 original,
-                postfix: new Harmony.HarmonyMethod(post)
+                postfix: new HarmonyLib.HarmonyMethod(post)
             );
         }
     }

@@ -1,5 +1,4 @@
 using Scout.Common14;
-using Scout.Common14.Convert;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -174,7 +174,7 @@ namespace Scout.Common14.MaitreD
             {
                 info.Delete();
             }
-            return (string.Join(Environment.NewLine, outs.ToArray()));
+            return (string.Join(System.Environment.NewLine, outs.ToArray()));
         }
         /// <summary>
         /// Compares only the listed entries against the file on disk; the file must exist, or Load

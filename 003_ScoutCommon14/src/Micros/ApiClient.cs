@@ -73,7 +73,7 @@ namespace Scout.Common14.Micros
         public void Extract(CheckCursor cursor, AwsContext awsContext, AwsWorkspace awsWorkspace)
         {
             var detailFile = DetailFile(cursor.Id);
-            var W32Info = new W32Info(awsContext.AwsHelper.Bucket,
+            var W32Info = new Check.Artefact.W32Info(awsContext.AwsHelper.Bucket,
                 ProxyId??awsContext.Id,
                 awsWorkspace.Id,
                 Guid.NewGuid(),

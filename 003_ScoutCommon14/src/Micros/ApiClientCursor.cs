@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Scout.Common;
 using System.Collections.Generic;
 
 namespace Scout.Common14.Micros

@@ -11,7 +11,7 @@ namespace Scout.Common14.Micros
         /// Adds nothing. All behaviour comes from ApiHelper, so existing callers keep the same type
         /// name.
         /// </summary>
-        public ApiHelperProxy()
+        public ApiHelperProxy() : base(null)
         {
 
         }

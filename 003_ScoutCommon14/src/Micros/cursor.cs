@@ -1,7 +1,6 @@
 using System;
 
 using System.Collections.Generic;
-using Scout.Common14.Small;
 using Newtonsoft.Json;
 using Scout.Common14.Micros.Api;
 

@@ -11,7 +11,7 @@ namespace Scout.Common14.POSitouch {
 		/// <summary>
 		/// Built again from the common application data folder each time it is read.
 		/// </summary>
-		public static DirectoryInfo DefaultInboundDirectory => new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"RESTOCK\POSAdapter\POSitouch\inbound"));
+		public static DirectoryInfo DefaultInboundDirectory => new DirectoryInfo(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"RESTOCK\POSAdapter\POSitouch\inbound"));
 
 		public Constants() {
 

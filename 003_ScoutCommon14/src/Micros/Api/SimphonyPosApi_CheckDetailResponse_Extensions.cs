@@ -1,4 +1,3 @@
-using Scout.Common14.Small;
 
 namespace Scout.Common14.Micros.Api
 {
@@ -11,7 +10,7 @@ namespace Scout.Common14.Micros.Api
         /// </summary>
         public static CheckDetail_Check CheckDetailObj(this SimphonyPosApi_CheckDetailResponse response)
         {
-            return XmlHelper.ToObject<CheckDetail_Check>(response.CheckDetail);
+            return XmlHelper.ToObject<CheckDetail_Check>(response.CheckDetail, "Check");
         }
     }
 }

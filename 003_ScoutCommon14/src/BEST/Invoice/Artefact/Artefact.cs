@@ -1,4 +1,5 @@
 using System;
+using Scout.Common14.Aws;
 using System.IO;
 using Amazon.S3;
 using Amazon.S3.IO;

@@ -1,4 +1,5 @@
 using System;
+using Scout.Common14.Aws;
 using System.IO;
 
 namespace Scout.Common14.MaitreD.Archive.Artefact

@@ -20,7 +20,7 @@ namespace Scout.Common14.MaitreD.FIBreadcrumb.Artefact
         public S3Info Upload(AmazonS3Client client)
         {
             // Zipped on upload.
-            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, metas: Metas.ToAwsMetas(), awsHelperS3UploadConfig: new AwsHelperS3UploadConfig { Zip = true });
+            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, meta: Metas.ToAwsMetas(), config: new AwsHelperS3UploadConfig { Zip = true });
             return new S3Info(metaS3Info, null);
         }
     }

@@ -48,7 +48,7 @@ namespace Scout.Common14.MaitreD.InvoiceSet.Artefact
         /// <returns></returns>
         public S3Info Upload(AmazonS3Client client)
         {
-            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, metas: Metas.ToAwsMetas());
+            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, meta: Metas.ToAwsMetas());
             return new S3Info(metaS3Info, null);
         }
 	}

@@ -50,7 +50,7 @@ namespace Scout.Common14.MaitreD.SQLInjection.Artefact
         public S3Info Upload(AmazonS3Client client)
         {
             // Uploaded without zipping, unlike the sales shapes.
-            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, metas: Metas.ToAwsMetas());
+            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, meta: Metas.ToAwsMetas());
             return new S3Info(metaS3Info, null);
         }
 	}

@@ -49,7 +49,7 @@ namespace Scout.Common14.MaitreD.SalesByFiscalDate.Artefact
         {
             // Zipped on upload, while Download asks for no unzip, so the local copy keeps the
             // stored form.
-            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, metas: Metas.ToAwsMetas(), awsHelperS3UploadConfig: new AwsHelperS3UploadConfig
+            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, meta: Metas.ToAwsMetas(), config: new AwsHelperS3UploadConfig
             {
                 Zip = true 
             });

@@ -48,7 +48,7 @@ namespace Scout.Common14.MaitreD.SalesUnits.Artefact
         public S3Info Upload(AmazonS3Client client)
         {
             // Zipped on upload; downloads below keep it zipped.
-            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, metas: Metas.ToAwsMetas(), awsHelperS3UploadConfig: new AwsHelperS3UploadConfig { Zip = true });
+            var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, meta: Metas.ToAwsMetas(), config: new AwsHelperS3UploadConfig { Zip = true });
             return new S3Info(metaS3Info, null);
         }
 	}

@@ -1,5 +1,3 @@
-using Scout.Common14.MaitreD.Validation;
-using Scout.Common14.Validation;
 using System;
 
 namespace Scout.Common14.POSitouch.Archive.Artefact

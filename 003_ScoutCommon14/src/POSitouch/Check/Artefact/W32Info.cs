@@ -7,7 +7,6 @@ using Amazon.S3.Model;
 using Amazon.SQS;
 using Amazon.SQS.Model;
 using Amazon.SQS.Util;
-using Scout.Common14.Api.Client;
 using Scout.Common14.Aws;
 
 namespace Scout.Common14.POSitouch.Check.Artefact

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Scout.Common14.Api.Client;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.SQS;
