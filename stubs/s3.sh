@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Stand-in for Amazon S3: moto_server over HTTPS on 127.0.0.1, with the worker's bucket and the
+# Micros proxy bucket created. Usage: stubs/s3.sh [port] [bucket]  (defaults: 4566, scout-bucket).
+# Prints the setting that points the programs at it; stop it with: kill "$(cat /tmp/s3-stub-<port>.pid)"
+set -e
+PORT=${1:-4566}
+BUCKET=${2:-scout-bucket}
+moto_server -H 127.0.0.1 -p "$PORT" --ssl > "/tmp/s3-stub-$PORT.log" 2>&1 &
+echo $! > "/tmp/s3-stub-$PORT.pid"
+for i in $(seq 100); do curl -sk "https://127.0.0.1:$PORT/" > /dev/null && break; sleep 0.2; done
+for b in "$BUCKET" proxy-bucket.example; do curl -sk -X PUT "https://127.0.0.1:$PORT/$b" > /dev/null; done
+echo "export AWS_ENDPOINT_URL_S3=https://127.0.0.1:$PORT"
