@@ -16,6 +16,10 @@ namespace Scout.Common14
     Information,
     Warning,
     Error,
-    Success
+    Success,
+    Loop,
+    AdaptaterConnected,
+    POSInconsistent,
+    VeloceGuidelines
   }
 }

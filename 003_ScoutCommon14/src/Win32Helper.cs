@@ -164,5 +164,67 @@ namespace Scout.Common14
                 }
             }
         }
+
+        /// <summary>
+        /// The Safe members report nothing: a missing program or service, or a host without a
+        /// service manager, leaves things as they are.
+        /// </summary>
+        public static void StopExecutableSafe(FileInfo executable)
+        {
+            try
+            {
+                KillAllProcessesByExecutableName(executable.Name, true);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static void StartExecutableSafe(FileInfo executable)
+        {
+            try
+            {
+                Process.Start(new ProcessStartInfo(executable.FullName) { WorkingDirectory = executable.DirectoryName });
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static void StopServiceSafe(string serviceName)
+        {
+            try
+            {
+                using (var service = new System.ServiceProcess.ServiceController(serviceName))
+                {
+                    if (service.Status != System.ServiceProcess.ServiceControllerStatus.Stopped)
+                    {
+                        service.Stop();
+                        service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static void StartServiceSafe(string serviceName)
+        {
+            try
+            {
+                using (var service = new System.ServiceProcess.ServiceController(serviceName))
+                {
+                    if (service.Status != System.ServiceProcess.ServiceControllerStatus.Running)
+                    {
+                        service.Start();
+                        service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
     }
 }

@@ -64,7 +64,7 @@ namespace Scout.Common14.Aws
             {
                 AccessKey = frozenKeys.AccessKey,
                 SecretKey = frozenKeys.SecretKey,
-                Region = self.Config.RegionEndpoint.SystemName
+                Region = self.Config.RegionEndpoint?.SystemName ?? Amazon.Util.AWSSDKUtils.DetermineRegion(self.Config.ServiceURL)
             };
         }
 

@@ -280,7 +280,7 @@ namespace Scout.Common14.MaitreD
         }
 
         // DateTime
-        public static DateTime ExtractFiscalDate(String str, String prefix = null)
+        public static DateTime ExtractFiscalDate(this String str, String prefix = null)
         {
             try
             {

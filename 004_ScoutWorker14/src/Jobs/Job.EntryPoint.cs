@@ -42,6 +42,38 @@ namespace Scout.Worker14.Jobs
         }
     }
 
+    /// <summary>
+    /// A first run gets its Scout id (and the Aws template when none is set), and the mirror-table
+    /// folder the tray app asks for is taken once ("" clears it).
+    /// </summary>
+    [JobStatus("StartingAdapter")]
+    public class WorkerConfig_Start : Job
+    {
+        public override System.Type Do()
+        {
+            if (Context.Config.Scout.Id == null)
+            {
+                var initial = Context.Config.New();
+                Context.Config.Scout = initial.Scout;
+                if (Context.Config.Aws.Bucket == null)
+                {
+                    Context.Config.Aws = initial.Aws;
+                }
+                Context.Config.Save();
+            }
+
+            var mirrorTable = Context.MirrorTableRequest?.Path;
+            if (mirrorTable != null && mirrorTable != Context.LastMirrorTableAttempted)
+            {
+                Context.LastMirrorTableAttempted = mirrorTable;
+                Context.Config.Scout.Courtesy = mirrorTable.IsRelevant() ? mirrorTable : null;
+                Context.Config.Save();
+            }
+
+            return typeof(MinRequirements_Start);
+        }
+    }
+
     [JobStatus("MinRequirements_CompatibilityCheck")]
     public class MinRequirements_Start : Job
     {

@@ -2,10 +2,10 @@ using System;
 using Scout.Common14;
 
 using Scout.Common14.BEST;
-using Environment = Scout.Common14.BEST.Environment;
 
 namespace Scout.Worker14.Jobs
 {
+using Environment = Scout.Common14.BEST.Environment;
 
    public class WorkerEnvironment__BEST_Base : Job
    {

@@ -3,10 +3,10 @@ using System;
 using Scout.Common14;
 
 using Scout.Common14.MaitreD;
-using Environment = Scout.Common14.MaitreD.Environment;
 
 namespace Scout.Worker14.Jobs
 {
+using Environment = Scout.Common14.MaitreD.Environment;
 
    public class WorkerEnvironment__MaitreD_Base : Job
    {

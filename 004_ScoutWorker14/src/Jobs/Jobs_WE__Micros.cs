@@ -3,10 +3,10 @@ using System;
 using Scout.Common14;
 
 using Scout.Common14.Micros;
-using Environment = Scout.Common14.Micros.Environment;
 
 namespace Scout.Worker14.Jobs
 {
+using Environment = Scout.Common14.Micros.Environment;
 
    public class WorkerEnvironment__Micros_Base : Job
    {

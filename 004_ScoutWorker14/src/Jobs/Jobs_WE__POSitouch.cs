@@ -4,10 +4,10 @@ using Newtonsoft.Json;
 using Scout.Common14;
 
 using Scout.Common14.POSitouch;
-using Environment = Scout.Common14.POSitouch.Environment;
 
 namespace Scout.Worker14.Jobs
 {
+using Environment = Scout.Common14.POSitouch.Environment;
    public class WorkerEnvironment__POSitouch_Base : Job
    {
       public Environment Environment { get { return Context.Environment.POSitouch; } }

@@ -3,10 +3,10 @@ using System;
 using Scout.Common14;
 
 using Scout.Common14.Veloce;
-using Environment = Scout.Common14.Veloce.Environment;
 
 namespace Scout.Worker14.Jobs
 {
+using Environment = Scout.Common14.Veloce.Environment;
 
    public class WorkerEnvironment__Veloce_Base : Job
    {

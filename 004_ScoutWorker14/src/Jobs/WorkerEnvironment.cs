@@ -46,6 +46,13 @@ namespace Scout.Worker14.Jobs
 	}
 
 	[JobStatus("EnvironmentAnalysis")]
+	public class WorkerEnvironment_Stop: Job
+	{
+		public override Type Do()
+			=> typeof(POS_Start);
+	}
+
+	[JobStatus("EnvironmentAnalysis")]
 	[JobOnException(typeof(POS_Start))]
 	public class WorkerEnvironment__Ack: Job
 	{

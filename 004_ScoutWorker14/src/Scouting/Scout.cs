@@ -113,7 +113,7 @@ namespace Scout.Worker14.Scouting {
         /// rebuilt from the S3 listing and then pruned and saved. context.Date must have a value
         /// whenever maxAge is given.
         /// </summary>
-        protected void SyncHelper(JobContext context, AwsHelper awsHelper, string shapeName, TimeSpan? maxAge) {
+        protected void SyncHelper(JobContext context, AwsHelper awsHelper, string shapeName, TimeSpan? maxAge = null) {
             // With retries fixed at 1 and useTicket true, both checks reduce to whether the file
             // exists.
             const int retries = 1;

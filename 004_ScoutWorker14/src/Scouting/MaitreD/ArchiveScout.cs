@@ -56,13 +56,13 @@ namespace Scout.Worker14.Scouting.MaitreD
         {
             return new w_Artefact_Archive.W32Info
                 (
-                    awsBucket: this.AwsContext.AwsHelper.Bucket,
-                    contextId: this.AwsContext.Id,
-                    workspaceId: this.AwsWorkspace.Id,
-                    messageInstanceId: Guid.NewGuid(),
-                    originContextId: this.AwsContext.Id, // we don't care.
+                    bucketName: this.AwsContext.AwsHelper.Bucket,
+                    objectContextId: this.AwsContext.Id,
+                    objectWorkspaceId: this.AwsWorkspace.Id,
+                    ObjectId: Guid.NewGuid(),
+                    objectGroupId: this.AwsContext.Id, // we don't care.
                     file: file,
-                    hash: "no-hash-computed");
+                    fileHash: "no-hash-computed");
         }
 
         protected override string GetObjectKey(object @object)
@@ -146,27 +146,27 @@ namespace Scout.Worker14.Scouting.MaitreD
 
             var ticket = new w_Ticket_Archive.W32Info
                 (
-                    awsBucket: this.AwsContext.AwsHelper.Bucket,
-                    scoutId: this.Config.Id.Value,
-                    contextId: w32.ObjectContextId.Value,
-                    workspaceId: w32.ObjectWorkspaceId.Value,
-                    messageInstanceId: Guid.NewGuid(),
+                    bucketName: this.AwsContext.AwsHelper.Bucket,
+                    objectGroupId: this.Config.Id.Value,
+                    objectContextId: w32.ObjectContextId.Value,
+                    objectWorkspaceId: w32.ObjectWorkspaceId.Value,
+                    ObjectId: Guid.NewGuid(),
                     file: w32.File,
-                    hash: w32.FileHash
+                    fileHash: w32.FileHash
                 );
 
             try
             {
                 var letmend = this.AwsWorkspace.AwsHelper.S3_Upload
                 (
-                    fullName: ticket.ObjectFullName,
-                    value: (object)data.Exceptions,
+                    key: ticket.ObjectFullName,
+                    data: (object)data.Exceptions,
                     tags: default(List<mF>),
-                    metas: ticket.Metas.ToAwsMetas()
+                    meta: ticket.Metas.ToAwsMetas()
                     // No need to configure the upload
                 );
 
-                var s3 = new w_Ticket_Archive.S3Info(letmend);
+                var s3 = new w_Ticket_Archive.S3Info(letmend, null);
 
                 Tickets.Add(s3);
                 Tickets.Save();
