@@ -9,13 +9,14 @@ namespace Scout.Common14
         static extern bool WaitNamedPipeW(string name, int timeout);
 
         /// <summary>
-        /// Under Unix a named pipe is a socket file in the temporary folder.
+        /// Under Unix the pipe \\.\pipe\name is the socket file CoreFxPipe_name in the temporary
+        /// folder.
         /// </summary>
         public static bool WaitNamedPipe(string name, int timeout)
         {
             if (Win32Helper.IsUnix)
             {
-                return File.Exists(Path.Combine(Path.GetTempPath(), Path.GetFileName(name)));
+                return File.Exists(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + name.Substring(name.LastIndexOf('\\') + 1)));
             }
             return WaitNamedPipeW(name, timeout);
         }

@@ -63,7 +63,13 @@ namespace Scout.Common14.IPC
         protected override void Sync(NamedPipeClientStream pipe, StreamReader facilitator, T data)
         {
             // ReadLine returns null at end of stream, and a null line leaves the data untouched.
+            // Under Unix the pipe still reads as connected once the server has gone, so a null
+            // line ends the exchange and the next tick connects again.
             var json = facilitator.ReadLine();
+            if (json == null && Win32Helper.IsUnix)
+            {
+                throw new EndOfStreamException();
+            }
             this.LastRead = DateTime.UtcNow;
             if (json != null && data != null)
             {

@@ -21,6 +21,11 @@ namespace Scout.Common14.IPC
         }
         protected override NamedPipeServerStream Pipe_Instanciate(string key)
         {
+            // Unix has neither message mode nor pipe ACLs.
+            if (Win32Helper.IsUnix)
+            {
+                return new NamedPipeServerStream(key, PipeDirection.Out, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 1024, 1024);
+            }
             var pipeSecurity = new PipeSecurity();
             // Everyone may read and synchronise, so clients running under other accounts can
             // connect.
@@ -87,8 +92,11 @@ namespace Scout.Common14.IPC
             facilitator.Flush();
             this.LastWrite = DateTime.UtcNow;
             // Waits until the client has read the data before the base class disconnects, so the
-            // line is not lost.
-            pipe.WaitForPipeDrain();
+            // line is not lost. Unix has no drain.
+            if (!Win32Helper.IsUnix)
+            {
+                pipe.WaitForPipeDrain();
+            }
         }
     }
 }

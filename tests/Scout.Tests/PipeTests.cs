@@ -1,0 +1,34 @@
+using System;
+using Scout.Common14;
+using Scout.Common14.IPC;
+using Xunit;
+
+namespace Scout.Tests
+{
+    public class PipeTests
+    {
+        [Fact]
+        public void ClientFollowsWhatTheServerServes()
+        {
+            var key = "restock.posadapter.test-" + Guid.NewGuid();
+            var served = new WorkerInfo { Status = "PairingKeyConfiguration" };
+            var read = new WorkerInfo();
+            var server = new PipeServer<WorkerInfo>(key, () => served);
+            var client = new PipeClient<WorkerInfo>(key, () => read);
+            server.Start();
+            client.Start();
+            try
+            {
+                WorkerTests.WaitFor(() => read.Status == "PairingKeyConfiguration", 20);
+                served = new WorkerInfo { Status = "EnvironmentAnalysis" };
+                WorkerTests.WaitFor(() => read.Status == "EnvironmentAnalysis", 20);
+                Assert.NotNull(server.LastWrite);
+            }
+            finally
+            {
+                client.Stop();
+                server.Stop();
+            }
+        }
+    }
+}
