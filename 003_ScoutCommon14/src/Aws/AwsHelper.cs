@@ -183,10 +183,9 @@ namespace Scout.Common14.Aws
                     }
                 }
 
-                var awsConfig = client.ExtractAwsConfig();
-                // A new TransferUtility is built from the client's own credentials and region for
-                // every call, so the upload goes to the same account and region as the client.
-                using (var transfer = new TransferUtility(awsConfig.AccessKey, awsConfig.SecretKey, Amazon.RegionEndpoint.GetBySystemName(awsConfig.Region)))
+                // A new TransferUtility over the client itself for every call, so the upload goes to
+                // the same account, region and endpoint as the client.
+                using (var transfer = new TransferUtility(client))
                 {
                     transfer.Upload(request);
                 }
