@@ -18,13 +18,14 @@ namespace Scout.Common14.BEST
         }
 
         /// <summary>
-        /// Returns the first *.mdb whose yyyyMMdd name is later than cursor, in the order GetFiles
-        /// lists them; that order is not sorted here.
+        /// Returns the first *.mdb whose yyyyMMdd name is later than cursor, in name order (the
+        /// order NTFS lists them in; other file systems may not).
         /// </summary>
         public DateTime? GetNextDay(DateTime cursor)
         {
             return ZDirectory
             .GetFiles("*.mdb")
+            .OrderBy(x => x.Name)
             .Select(x => ToDay(x))
             .Where(x => (x == null ? false : cursor < x.Value))
             .FirstOrDefault();
