@@ -55,8 +55,10 @@ namespace Scout.Tests
 
                 var key = keys.Single(x => noFacture(x) == "101");
                 using (var zip = new ZipInputStream(context.AwsHelper.S3Client.GetObject(S3StandIn.Bucket, key).ResponseStream))
-                using (var reader = new StreamReader(zip))
-                    Assert.Equal(new[] { "Café", "Tarte" }, JArray.Parse(zip.GetNextEntry() == null ? "" : reader.ReadToEnd()).Select(x => (string)x["Item"]));
+                {
+                    zip.GetNextEntry();
+                    Assert.Equal(new[] { "Café", "Tarte" }, JArray.Parse(new StreamReader(zip).ReadToEnd()).Select(x => (string)x["Item"]));
+                }
 
                 File.WriteAllText(newest, File.ReadAllText(newest).Replace(rows2, rows2 + Row(3, 202, day2.AddHours(1), "Vin")));
                 Assert.Equal(60, client.Tick(context, workspace));
