@@ -39,12 +39,11 @@ namespace Scout.Tests
                         listener.Start();
                         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
                         listener.Stop();
-                        var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "stubs", "s3.sh") + " " + port + " " + Bucket) { UseShellExecute = false, RedirectStandardOutput = true });
+                        var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "stubs", "s3.sh") + " " + port + " " + Bucket + " " + Process.GetCurrentProcess().Id) { UseShellExecute = false, RedirectStandardOutput = true });
                         start.StandardOutput.ReadToEnd();
                         start.WaitForExit();
                         endpoint = "https://127.0.0.1:" + port;
                         System.Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", endpoint);
-                        AppDomain.CurrentDomain.ProcessExit += (s, e) => Process.Start("bash", "-c \"kill $(cat /tmp/s3-stub-" + port + ".pid)\"");
                     }
                     Scout.Common14.Win32Helper.StartSSLCertificationPatch("*");
                     return endpoint;
