@@ -66,5 +66,29 @@ namespace Scout.Tests
             }
             best.Delete(true);
         }
+
+        [Fact]
+        public void WorkerFindsBestAndUploadsItsInvoices()
+        {
+            var best = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "best-" + Guid.NewGuid().ToString("N")));
+            var z = Directory.CreateDirectory(Path.Combine(best.FullName, "Restaurant", "Z"));
+            var day = DateTime.Today.AddDays(-1).AddHours(11);
+            File.WriteAllText(Path.Combine(z.FullName, day.ToString("yyyyMMdd") + ".mdb"),
+                "[Day]\nNoFacture\tDate\n301\t" + day.ToString("yyyy-MM-dd HH:mm:ss") + "\n302\t" + day.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") + "\n[Interets]\nID\n[Paiement]\nID\n");
+            System.Environment.SetEnvironmentVariable("RESTOCK_BEST_PATH", best.FullName);
+            try
+            {
+                var context = Guid.NewGuid();
+                var worker = WorkerTests.StartWorker(context);
+                WorkerTests.WaitFor(() => WorkerTests.Keys("context/" + context + "/").Count(x => x.EndsWith(".best-invoice.artefact")) == 2);
+                Assert.Contains(WorkerTests.Keys("context/" + context + "/"), x => x.EndsWith("/pos.json"));
+                Assert.Equal("BEST", worker.JobWorker.Context.POS.Name);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("RESTOCK_BEST_PATH", null);
+                best.Delete(true);
+            }
+        }
     }
 }
