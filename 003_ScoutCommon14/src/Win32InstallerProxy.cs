@@ -33,11 +33,13 @@ namespace Scout.Common14
         }
 
         /// <summary>
-        /// The program being installed, as installutil names it.
+        /// The program being installed, as installutil names it; Mono's installutil gives no
+        /// context, and the program is then the assembly of the hosting installer.
         /// </summary>
         protected FileInfo Executable(object sender)
         {
-            return new FileInfo(((Installer)sender).Context.Parameters["assemblypath"]);
+            var installer = (Installer)sender;
+            return new FileInfo(installer.Context?.Parameters["assemblypath"] ?? installer.GetType().Assembly.Location);
         }
     }
 }
