@@ -29,7 +29,7 @@ namespace Scout.Common14
     /// </summary>
     unknown,
     [System.ComponentModel.Description("Français")]
-    frCa,
+    French,
     [System.ComponentModel.Description("English")]
     English
   }

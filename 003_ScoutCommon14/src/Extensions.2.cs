@@ -228,5 +228,13 @@ namespace Scout.Common14
         foreach (T item in items)
           set.Add(item);
     }
+
+    /// <summary>
+    /// Looks the key up in Localization's culture; null when there is no such key.
+    /// </summary>
+    public static string GetStringOrNull(this System.Resources.ResourceManager resourceManager, string key)
+    {
+      return resourceManager.GetString(key, Localization.Culture);
+    }
   }
 }
