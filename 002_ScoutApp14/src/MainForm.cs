@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 
 using Scout.Common14;
-using Scout.Common14.Extensions;
 using System.Runtime.InteropServices;
 
 namespace Scout.App14
@@ -356,7 +355,7 @@ namespace Scout.App14
 
         private void lblWebsite_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start("https://www.vendor.example");
+            OpenUrl("https://www.vendor.example");
         }
 
         private void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
@@ -375,7 +374,16 @@ namespace Scout.App14
             // empty object "{}" becomes "e30=".
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(App.WorkerInfo);
             var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
-            Process.Start($"https://www.vendor.example/support?topic=posadapter&data={encoded}");
+            OpenUrl($"https://www.vendor.example/support?topic=posadapter&data={encoded}");
+        }
+
+        /// <summary>
+        /// Mono does not hand a URL to xdg-open by itself, so under Unix it is called directly.
+        /// </summary>
+        private static void OpenUrl(string url)
+        {
+            if (Win32Helper.IsUnix) Process.Start("xdg-open", "\"" + url + "\"");
+            else Process.Start(url);
         }
 
         private void txtPOS_Click(object sender, EventArgs e)
