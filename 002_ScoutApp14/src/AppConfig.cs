@@ -12,8 +12,8 @@ namespace Scout.App14
     /// </summary>
     public class AppConfig : Config
     {
-        // With nothing saved yet, an English system starts in English and any other in French.
-        private eLanguage _Language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "en" ? eLanguage.English : eLanguage.French;
+        // French until another language is saved.
+        private eLanguage _Language = eLanguage.French;
 
         public eLanguage Language
         {

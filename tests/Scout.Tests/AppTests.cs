@@ -15,16 +15,21 @@ using Xunit;
 namespace Scout.Tests
 {
     /// <summary>
-    /// The tray app as a user meets it: each test runs a real App on a thread of its own, with
+    /// The tray app as a user meets it: each test runs a real App on the tests' UI thread, with
     /// its settings in a fresh folder, and sets WorkerInfo where the worker would.
     /// </summary>
-    public class AppTests
+    public class AppTests : IDisposable
     {
         readonly string settings = Path.Combine(Path.GetTempPath(), "scout-app-" + Guid.NewGuid().ToString("N"));
 
         public AppTests()
         {
             System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", settings);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(settings)) Directory.Delete(settings, true);
         }
 
         /// <summary>
@@ -193,6 +198,13 @@ namespace Scout.Tests
                 Assert.True(control("btnMirrorTable").Visible);
                 app.WorkerInfo.MirrorTable = "/Srv/Mirror";
                 Assert.Equal("/srv/mirror", control("txtMirrorTable").Text);
+
+                var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) => { timer.Stop(); Application.OpenForms.Cast<Form>().Last().CancelButton.PerformClick(); };
+                timer.Start();
+                ((Button)control("btnMirrorTable")).PerformClick();
+                Assert.False(timer.Enabled);
+                Assert.Null(app.WorkerMirrorTableRequest);
 
                 app.WorkerInfo.CanConfigure = true;
                 ((Button)control("btnMirrorTableClear")).PerformClick();
