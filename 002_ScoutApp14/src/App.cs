@@ -1,15 +1,19 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 
 using Scout.Common14;
+using Scout.Common14.IPC;
 
 namespace Scout.App14
 {
     /// <summary>
     /// The tray app's state and actions. WorkerInfo is one long-lived object that is filled in
     /// place with what the worker reports. The two requests stay null until the user makes one;
-    /// they and CoreMessage are what the worker and the service are given.
+    /// they and CoreMessage are what the worker and the service are given. The app holds one end
+    /// of each pipe: it reads the worker's and the service's news and the message a second launch
+    /// sends, and serves its requests.
     /// </summary>
     public class App
     {
@@ -22,6 +26,12 @@ namespace Scout.App14
         public WorkerMirrorTableRequest WorkerMirrorTableRequest { get; set; }
 
         public CoreMessage CoreMessage { get; private set; }
+
+        public ServiceInfo ServiceInfo { get; private set; }
+
+        private readonly CoreMessage SecondLaunchMessage = new CoreMessage();
+
+        private readonly Action[] StopPipes;
 
         public Tray Tray { get; private set; }
 
@@ -37,6 +47,29 @@ namespace Scout.App14
 
             Tray = new Tray(this);
             Tray.NotifyIcon.DoubleClick += OpenForm;
+
+            // Pipe events come on timer threads: the window is opened on this one.
+            var ui = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+            SecondLaunchMessage.MessageChanged += message =>
+            {
+                if (message == "OpenForm")
+                    ui.Post(_ => OpenForm(this, EventArgs.Empty), null);
+            };
+
+            ServiceInfo = new ServiceInfo();
+            var workerInfoPipe = new PipeClient<WorkerInfo>("restock.posadapter.b7c1ce2c-653d-4fa3-b81b-f12f0575ba1d", () => WorkerInfo);
+            var serviceInfoPipe = new PipeClient<ServiceInfo>("restock.posadapter.d0700c46-e6cf-4e7e-b880-0bc46579d41f", () => ServiceInfo);
+            var secondLaunchPipe = new PipeClient<CoreMessage>("restock.posadapter.6bdcf81d-6e08-4669-9c08-2505c824ae50", () => SecondLaunchMessage);
+            var contextRequestPipe = new PipeServer<WorkerContextRequest>("restock.posadapter.bded20c1-2d01-4230-a61e-ee7377e71fc0", () => WorkerContextRequest);
+            var mirrorTableRequestPipe = new PipeServer<WorkerMirrorTableRequest>("restock.posadapter.67d340e5-de87-4c1c-aef2-46285e80c609", () => WorkerMirrorTableRequest);
+            var coreMessagePipe = new PipeServer<CoreMessage>("restock.posadapter.dde18917-ad3b-4988-bb01-8d50e3ee5825", () => CoreMessage);
+            workerInfoPipe.Start();
+            serviceInfoPipe.Start();
+            secondLaunchPipe.Start();
+            contextRequestPipe.Start();
+            mirrorTableRequestPipe.Start();
+            coreMessagePipe.Start();
+            StopPipes = new Action[] { workerInfoPipe.Stop, serviceInfoPipe.Stop, secondLaunchPipe.Stop, contextRequestPipe.Stop, mirrorTableRequestPipe.Stop, coreMessagePipe.Stop };
         }
 
         /// <summary>
@@ -66,6 +99,9 @@ namespace Scout.App14
         /// </summary>
         public void Exit()
         {
+            foreach (var stop in StopPipes)
+                stop();
+
             Tray.NotifyIcon.Visible = false;
             Tray.NotifyIcon.Dispose();
 

@@ -86,6 +86,7 @@ namespace Scout.Tests
             }
             finally
             {
+                WorkerTests.StopWorkers();
                 System.Environment.SetEnvironmentVariable("RESTOCK_BEST_PATH", null);
                 best.Delete(true);
             }

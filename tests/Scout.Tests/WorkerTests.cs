@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Scout.Tests
 {
-    public class WorkerTests
+    public class WorkerTests : IDisposable
     {
         /// <summary>
         /// Runs a worker in the background, as Program does, until the test has seen what it waits for.
@@ -22,8 +22,36 @@ namespace Scout.Tests
             worker.Config.Scout = new Common14.WorkerScoutConfig { Id = Guid.NewGuid(), Date = DateTime.UtcNow };
             worker.Config.Context.Id = context;
             worker.Config.Aws = S3StandIn.AwsConfig;
-            new Thread(worker.Start) { IsBackground = true }.Start();
+            var thread = new Thread(worker.Start) { IsBackground = true };
+            Threads[worker] = thread;
+            thread.Start();
             return worker;
+        }
+
+        static readonly System.Collections.Generic.Dictionary<Worker, Thread> Threads = new System.Collections.Generic.Dictionary<Worker, Thread>();
+
+        /// <summary>
+        /// Ends the chains and pipes of the workers started so far, so that none is left for later
+        /// tests. Test classes that start workers call it when each test ends.
+        /// </summary>
+        internal static void StopWorkers()
+        {
+            foreach (var started in Threads)
+            {
+                started.Value.Abort();
+                started.Value.Join(10000);
+                foreach (var name in new[] { "WorkerInfoPipe", "WorkerContextRequestPipe", "WorkerMirrorTableRequestPipe" })
+                {
+                    try { ((IDisposable)typeof(Worker).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(started.Key))?.Dispose(); }
+                    catch (ObjectDisposedException) { }
+                }
+            }
+            Threads.Clear();
+        }
+
+        public void Dispose()
+        {
+            StopWorkers();
         }
 
         internal static void WaitFor(Func<bool> condition, int seconds = 60)
