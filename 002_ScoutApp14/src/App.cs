@@ -31,7 +31,12 @@ namespace Scout.App14
 
         private readonly CoreMessage SecondLaunchMessage = new CoreMessage();
 
-        private readonly Action[] StopPipes;
+        private PipeClient<WorkerInfo> WorkerInfoPipe;
+        private PipeClient<ServiceInfo> ServiceInfoPipe;
+        private PipeClient<CoreMessage> SecondLaunchPipe;
+        private PipeServer<WorkerContextRequest> WorkerContextRequestPipe;
+        private PipeServer<WorkerMirrorTableRequest> WorkerMirrorTableRequestPipe;
+        private PipeServer<CoreMessage> CoreMessagePipe;
 
         public Tray Tray { get; private set; }
 
@@ -57,19 +62,18 @@ namespace Scout.App14
             };
 
             ServiceInfo = new ServiceInfo();
-            var workerInfoPipe = new PipeClient<WorkerInfo>("restock.posadapter.b7c1ce2c-653d-4fa3-b81b-f12f0575ba1d", () => WorkerInfo);
-            var serviceInfoPipe = new PipeClient<ServiceInfo>("restock.posadapter.d0700c46-e6cf-4e7e-b880-0bc46579d41f", () => ServiceInfo);
-            var secondLaunchPipe = new PipeClient<CoreMessage>("restock.posadapter.6bdcf81d-6e08-4669-9c08-2505c824ae50", () => SecondLaunchMessage);
-            var contextRequestPipe = new PipeServer<WorkerContextRequest>("restock.posadapter.bded20c1-2d01-4230-a61e-ee7377e71fc0", () => WorkerContextRequest);
-            var mirrorTableRequestPipe = new PipeServer<WorkerMirrorTableRequest>("restock.posadapter.67d340e5-de87-4c1c-aef2-46285e80c609", () => WorkerMirrorTableRequest);
-            var coreMessagePipe = new PipeServer<CoreMessage>("restock.posadapter.dde18917-ad3b-4988-bb01-8d50e3ee5825", () => CoreMessage);
-            workerInfoPipe.Start();
-            serviceInfoPipe.Start();
-            secondLaunchPipe.Start();
-            contextRequestPipe.Start();
-            mirrorTableRequestPipe.Start();
-            coreMessagePipe.Start();
-            StopPipes = new Action[] { workerInfoPipe.Stop, serviceInfoPipe.Stop, secondLaunchPipe.Stop, contextRequestPipe.Stop, mirrorTableRequestPipe.Stop, coreMessagePipe.Stop };
+            WorkerInfoPipe = new PipeClient<WorkerInfo>("restock.posadapter.b7c1ce2c-653d-4fa3-b81b-f12f0575ba1d", () => WorkerInfo);
+            WorkerInfoPipe.Start();
+            ServiceInfoPipe = new PipeClient<ServiceInfo>("restock.posadapter.d0700c46-e6cf-4e7e-b880-0bc46579d41f", () => ServiceInfo);
+            ServiceInfoPipe.Start();
+            SecondLaunchPipe = new PipeClient<CoreMessage>("restock.posadapter.6bdcf81d-6e08-4669-9c08-2505c824ae50", () => SecondLaunchMessage);
+            SecondLaunchPipe.Start();
+            WorkerContextRequestPipe = new PipeServer<WorkerContextRequest>("restock.posadapter.bded20c1-2d01-4230-a61e-ee7377e71fc0", () => WorkerContextRequest);
+            WorkerContextRequestPipe.Start();
+            WorkerMirrorTableRequestPipe = new PipeServer<WorkerMirrorTableRequest>("restock.posadapter.67d340e5-de87-4c1c-aef2-46285e80c609", () => WorkerMirrorTableRequest);
+            WorkerMirrorTableRequestPipe.Start();
+            CoreMessagePipe = new PipeServer<CoreMessage>("restock.posadapter.dde18917-ad3b-4988-bb01-8d50e3ee5825", () => CoreMessage);
+            CoreMessagePipe.Start();
         }
 
         /// <summary>
@@ -99,8 +103,12 @@ namespace Scout.App14
         /// </summary>
         public void Exit()
         {
-            foreach (var stop in StopPipes)
-                stop();
+            WorkerInfoPipe.Stop();
+            ServiceInfoPipe.Stop();
+            SecondLaunchPipe.Stop();
+            WorkerContextRequestPipe.Stop();
+            WorkerMirrorTableRequestPipe.Stop();
+            CoreMessagePipe.Stop();
 
             Tray.NotifyIcon.Visible = false;
             Tray.NotifyIcon.Dispose();

@@ -36,7 +36,7 @@ namespace Scout.Tests
         /// WinForms under Mono posts Application.Exit's quit message to the first thread that used
         /// it, so every test runs its app on that one thread. Left-over quit messages are drained.
         /// </summary>
-        static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
+        internal static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
 
         static AppTests()
         {
@@ -45,7 +45,7 @@ namespace Scout.Tests
             thread.Start();
         }
 
-        static void OnUiThread(Action body)
+        internal static void OnUiThread(Action body)
         {
             Exception error = null;
             var done = new ManualResetEventSlim();
@@ -64,6 +64,9 @@ namespace Scout.Tests
             OnUiThread(() =>
             {
                 var app = new App();
+                // With no worker the app's pipe resets WorkerInfo once on its first tick (within
+                // 100 ms): that is let pass before the test plays the worker.
+                for (var i = 0; i < 30; i++) { Application.DoEvents(); Thread.Sleep(10); }
                 try
                 {
                     app.Tray.NotifyIcon.ContextMenuStrip.Items["open"].PerformClick();
@@ -72,6 +75,7 @@ namespace Scout.Tests
                 finally
                 {
                     app.Exit();
+                    WorkerTests.ReleasePipes(app);
                 }
             });
         }
@@ -266,6 +270,7 @@ namespace Scout.Tests
                 timer.Start();
                 Application.Run();
             });
+            WorkerTests.ReleasePipes(app);
             Assert.False(app.Tray.NotifyIcon.Visible);
             Assert.True(app.MainForm.IsDisposed);
         }

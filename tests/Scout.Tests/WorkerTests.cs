@@ -40,11 +40,7 @@ namespace Scout.Tests
             {
                 started.Value.Abort();
                 started.Value.Join(10000);
-                foreach (var name in new[] { "WorkerInfoPipe", "WorkerContextRequestPipe", "WorkerMirrorTableRequestPipe" })
-                {
-                    try { ((IDisposable)typeof(Worker).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(started.Key))?.Dispose(); }
-                    catch (ObjectDisposedException) { }
-                }
+                ReleasePipes(started.Key);
             }
             Threads.Clear();
         }
@@ -52,6 +48,19 @@ namespace Scout.Tests
         public void Dispose()
         {
             StopWorkers();
+        }
+
+        /// <summary>
+        /// A stopped pipe keeps its name in this process: the pipes of a program that the tests
+        /// end are disposed, so that the next one can take the names.
+        /// </summary>
+        internal static void ReleasePipes(object program)
+        {
+            foreach (var field in program.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Where(x => x.Name.EndsWith("Pipe")))
+            {
+                try { ((IDisposable)field.GetValue(program))?.Dispose(); }
+                catch (Exception) { }
+            }
         }
 
         internal static void WaitFor(Func<bool> condition, int seconds = 60)
