@@ -50,6 +50,7 @@ namespace Scout.Common14.Pipe.Enpoint
         public Exception Exception { get; private set; }
 
         private readonly Dictionary<string, List<FileDigestException>> Failures = new Dictionary<string, List<FileDigestException>>();
+        private readonly Dictionary<string, Tuple<DateTime, long, string>> Hashes = new Dictionary<string, Tuple<DateTime, long, string>>();
         private readonly AutoResetEvent Changed = new AutoResetEvent(false);
         private FileSystemWatcher Watcher;
         private Thread Thread;
@@ -185,12 +186,22 @@ namespace Scout.Common14.Pipe.Enpoint
             }
         }
 
-        private static string HashOf(FileInfo file)
+        /// <summary>
+        /// A file is read again only when its write time or length has changed since its last hash.
+        /// </summary>
+        private string HashOf(FileInfo file)
         {
+            Tuple<DateTime, long, string> known;
+            if (Hashes.TryGetValue(file.FullName, out known) && known.Item1 == file.LastWriteTimeUtc && known.Item2 == file.Length)
+            {
+                return known.Item3;
+            }
             using (var sha = SHA256.Create())
             using (var stream = file.OpenRead())
             {
-                return string.Concat(sha.ComputeHash(stream).Select(x => x.ToString("x2")));
+                var hash = string.Concat(sha.ComputeHash(stream).Select(x => x.ToString("x2")));
+                Hashes[file.FullName] = Tuple.Create(file.LastWriteTimeUtc, file.Length, hash);
+                return hash;
             }
         }
     }
