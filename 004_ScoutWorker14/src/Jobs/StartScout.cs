@@ -56,7 +56,7 @@ namespace Scout.Worker14.Jobs
 							UseCopy = true,
 							DeleteAfter = false,
 						},
-						Context.Config.Save,
+						() => { Context.Config.Scout.Courtesy = Context.Scouts.OfType<BreadcrumbScout>().Last().Config.Courtesy; Context.Config.Save(); },
 						Context.AwsContext,
 						Context.AwsWorkspace
 					)
