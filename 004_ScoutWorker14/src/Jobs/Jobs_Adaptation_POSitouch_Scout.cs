@@ -29,7 +29,7 @@ namespace Scout.Worker14.Jobs
          // default one.
          if (deleteAfter.HasValue == false)
          {
-            if (Context.Environment.POSitouch.InboundDirectory == Scout.Common14.POSitouch.Constants.DefaultInboundDirectory)
+            if (string.Equals(Context.Environment.POSitouch.InboundDirectory.FullName, Scout.Common14.POSitouch.Constants.DefaultInboundDirectory.FullName, StringComparison.InvariantCultureIgnoreCase))
             {
                deleteAfter = true;
             }
