@@ -34,7 +34,7 @@ namespace Scout.Common14.POSitouch
                 if (i < 10)
                 {
                     e.Add(new Entry() {
-                        Section = "Virtual",
+                        Section = Constants.BackOfficeConfigVirtualSectionName,
                         Key = "VirtualPath0" + i.ToString()
                     });
                 }
@@ -42,7 +42,7 @@ namespace Scout.Common14.POSitouch
                 {
                     e.Add(new Entry()
                     {
-                        Section = "Virtual",
+                        Section = Constants.BackOfficeConfigVirtualSectionName,
                         Key = "VirtualPath" + i.ToString()
                     });
                 }
