@@ -54,7 +54,8 @@ namespace Scout.Worker14.Jobs
             if (Context.Config.Scout.Id == null)
             {
                 var initial = Context.Config.New();
-                Context.Config.Scout = initial.Scout;
+                Context.Config.Scout.Id = initial.Scout.Id;
+                Context.Config.Scout.Date = initial.Scout.Date;
                 if (Context.Config.Aws.Bucket == null)
                 {
                     Context.Config.Aws = initial.Aws;
