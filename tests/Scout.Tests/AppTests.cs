@@ -64,9 +64,11 @@ namespace Scout.Tests
             OnUiThread(() =>
             {
                 var app = new App();
-                // With no worker the app's pipe resets WorkerInfo once on its first tick (within
-                // 100 ms): that is let pass before the test plays the worker.
-                for (var i = 0; i < 30; i++) { Application.DoEvents(); Thread.Sleep(10); }
+                // With no worker the app's pipe resets WorkerInfo once, on its first tick: that is
+                // let pass before the test plays the worker.
+                var ticked = new ManualResetEventSlim();
+                ((Common14.IPC.PipeClient<WorkerInfo>)typeof(App).GetField("WorkerInfoPipe", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app)).ConnectorTick = _ => ticked.Set();
+                for (var i = 0; i < 1000 && !ticked.IsSet; i++) { Application.DoEvents(); Thread.Sleep(10); }
                 try
                 {
                     app.Tray.NotifyIcon.ContextMenuStrip.Items["open"].PerformClick();

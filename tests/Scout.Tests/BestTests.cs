@@ -17,13 +17,15 @@ namespace Scout.Tests
     /// </summary>
     public class BestTests
     {
+        static readonly DirectoryInfo Cursors = new DirectoryInfo(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "RESTOCK", "POSAdapter", "BEST"));
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
         public void TicksUploadEachInvoiceOnceAndThenInvoicesAddedToTheNewestDay(bool recordIds)
         {
-            var cursors = new DirectoryInfo(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "RESTOCK", "POSAdapter", "BEST"));
-            if (cursors.Exists) cursors.Delete(true);
+            Cursors.Refresh();
+            if (Cursors.Exists) Cursors.Delete(true);
             var best = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "best-" + Guid.NewGuid().ToString("N")));
             var z = Directory.CreateDirectory(Path.Combine(best.FullName, "Restaurant", "Z"));
             var day1 = DateTime.Today.AddDays(-2).AddHours(11);
@@ -70,6 +72,8 @@ namespace Scout.Tests
         [Fact]
         public void WorkerFindsBestAndUploadsItsInvoices()
         {
+            Cursors.Refresh();
+            if (Cursors.Exists) Cursors.Delete(true);
             var best = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "best-" + Guid.NewGuid().ToString("N")));
             var z = Directory.CreateDirectory(Path.Combine(best.FullName, "Restaurant", "Z"));
             var day = DateTime.Today.AddDays(-1).AddHours(11);
