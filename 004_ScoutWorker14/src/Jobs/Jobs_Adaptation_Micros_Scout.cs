@@ -92,7 +92,7 @@ namespace Scout.Worker14.Jobs
             {
                // The outbound key is the inbound path with "inbound" turned into "outbound" and
                // the context prefix removed; an existing response marks the request as done.
-               string key = inbound.FullName.Replace("inbound", "outbound").Replace("doctor.scout.dev:\\context/" + Context.AwsContext.Id + "/", String.Empty);
+               string key = inbound.FullName.Replace("inbound", "outbound").Replace(awsHelper.Bucket + ":\\context/" + Context.AwsContext.Id + "/", String.Empty);
 
                if (!awsHelper.S3_Exists(key))
                {
