@@ -75,7 +75,7 @@ ACTIONS = {
 
 class Handler(BaseHTTPRequestHandler):
     def do_POST(self):
-        action = self.headers.get("SOAPAction", "").strip('"').split("/")[-1]
+        action = self.headers.get("SOAPAction", "")
         if action not in ACTIONS:
             self.send_error(400, "Unknown SOAPAction")
             return
