@@ -11,8 +11,13 @@ using static Scout.Tests.WorkerTests;
 
 namespace Scout.Tests
 {
-    public class POSitouchVeloceTests
+    public class POSitouchVeloceTests : IDisposable
     {
+        public void Dispose()
+        {
+            StopWorkers();
+        }
+
         static readonly string Data = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"RESTOCK\POSAdapter");
         static readonly string DefaultInbound = Scout.Common14.POSitouch.Constants.DefaultInboundDirectory.FullName;
 

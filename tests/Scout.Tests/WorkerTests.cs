@@ -15,13 +15,14 @@ namespace Scout.Tests
         /// <summary>
         /// Runs a worker in the background, as Program does, until the test has seen what it waits for.
         /// </summary>
-        internal static Worker StartWorker(Guid? context)
+        internal static Worker StartWorker(Guid? context, string bucket = S3StandIn.Bucket)
         {
             System.Environment.SetEnvironmentVariable("RESTOCK_TICK_MS", "100");
             var worker = new Worker { Config = new Config() };
             worker.Config.Scout = new Common14.WorkerScoutConfig { Id = Guid.NewGuid(), Date = DateTime.UtcNow };
             worker.Config.Context.Id = context;
             worker.Config.Aws = S3StandIn.AwsConfig;
+            worker.Config.Aws.Bucket = bucket;
             var thread = new Thread(worker.Start) { IsBackground = true };
             Threads[worker] = thread;
             thread.Start();
