@@ -40,6 +40,9 @@ namespace Scout.Tests
 
         static AppTests()
         {
+            // Each pipe server of an app waits for its peer on a pool thread: enough threads that
+            // the other pipes are not held up behind them.
+            ThreadPool.SetMinThreads(32, 32);
             var thread = new Thread(() => { foreach (var work in UiWork.GetConsumingEnumerable()) work(); }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();

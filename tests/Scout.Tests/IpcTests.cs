@@ -4,43 +4,49 @@ using System.Threading;
 using System.Windows.Forms;
 using Scout.App14;
 using Scout.Common14;
+using Scout.Common14.IPC;
 using Xunit;
 
 namespace Scout.Tests
 {
     /// <summary>
-    /// The tray app, running its message loop as Program does, and a worker talking over their
-    /// real pipes.
+    /// The tray app, running its message loop as Program does, and the other programs talking to
+    /// it over their real pipes.
     /// </summary>
     public class IpcTests : IDisposable
     {
         App App;
 
-        void StartApp()
+        internal static App StartApp()
         {
+            App app = null;
             var started = new ManualResetEventSlim();
             AppTests.UiWork.Add(() =>
             {
-                App = new App();
-                App.OpenForm(null, null);
+                app = new App();
+                app.OpenForm(null, null);
                 started.Set();
                 Application.Run();
             });
             Assert.True(started.Wait(30000));
+            return app;
         }
 
-        T OnApp<T>(Func<T> read)
+        internal static void ExitApp(App app)
         {
-            return (T)App.MainForm.Invoke(read);
+            app.MainForm.Invoke((Action)app.Exit);
+            WorkerTests.ReleasePipes(app);
+        }
+
+        internal static string Shown(App app, string control)
+        {
+            return (string)app.MainForm.Invoke((Func<string>)(() => app.MainForm.Controls[control].Text));
         }
 
         public void Dispose()
         {
             if (App != null)
-            {
-                App.MainForm.Invoke((Action)App.Exit);
-                WorkerTests.ReleasePipes(App);
-            }
+                ExitApp(App);
             WorkerTests.StopWorkers();
         }
 
@@ -48,22 +54,21 @@ namespace Scout.Tests
         public void TrayShowsTheWorkersStateAndFollowsIt()
         {
             var worker = WorkerTests.StartWorker(null);
-            StartApp();
+            App = StartApp();
 
             WorkerTests.WaitFor(() => App.WorkerInfo.Status == "PairingKeyConfiguration" && App.WorkerInfo.CanConfigure == true, 20);
             Assert.Equal(worker.Config.Scout.Id, App.WorkerInfo.Id);
             Assert.Equal(typeof(Worker14.Worker).Assembly.GetName().Version.ToString(), App.WorkerInfo.Version);
-            WorkerTests.WaitFor(() => OnApp(() => App.MainForm.Controls["txtStatus"].Text) == Localization.ResourceManager.GetStringOrNull("PairingKeyConfiguration"), 10);
-            Assert.Equal(App.WorkerInfo.Version, OnApp(() => App.MainForm.Controls["txtAdapter"].Text));
-            Assert.Equal(App.WorkerInfo.Version, OnApp(() => App.MainForm.Controls["txtAdapter"].Text));
+            WorkerTests.WaitFor(() => Shown(App, "txtStatus") == Localization.ResourceManager.GetStringOrNull("PairingKeyConfiguration"), 10);
+            Assert.Equal(App.WorkerInfo.Version, Shown(App, "txtAdapter"));
         }
 
         [Fact]
         public void KeyPairedInTheAppIsTheContextTheWorkerUses()
         {
-            var worker = WorkerTests.StartWorker(null);
+            WorkerTests.StartWorker(null);
             var key = Guid.NewGuid();
-            StartApp();
+            App = StartApp();
             WorkerTests.WaitFor(() => App.WorkerInfo.CanConfigure == true, 20);
 
             App.MainForm.BeginInvoke((Action)(() =>
@@ -80,11 +85,30 @@ namespace Scout.Tests
                 ((Button)App.MainForm.Controls["btnPair"]).PerformClick();
             }));
 
-            try { WorkerTests.WaitFor(() => WorkerTests.Keys("context/" + key + "/workspace/").Any(x => x.EndsWith("/environment.json")), 20); }
-            catch { throw new Exception(Newtonsoft.Json.JsonConvert.SerializeObject(App.WorkerContextRequest) + Newtonsoft.Json.JsonConvert.SerializeObject(worker.WorkerContextRequest) + worker.JobWorker.CurrentJob.GetType().Name + System.IO.File.Exists("/tmp/CoreFxPipe_restock.posadapter.bded20c1-2d01-4230-a61e-ee7377e71fc0")); }
+            WorkerTests.WaitFor(() => WorkerTests.Keys("context/" + key + "/workspace/").Any(x => x.EndsWith("/environment.json")));
             WorkerTests.WaitFor(() => App.WorkerInfo.Context == key, 10);
-            WorkerTests.WaitFor(() => OnApp(() => App.MainForm.Controls["txtContext"].Text) == key.ToPartiallyMaskedString(), 10);
+            WorkerTests.WaitFor(() => Shown(App, "txtContext") == key.ToPartiallyMaskedString(), 10);
             Assert.Null(App.CoreMessage.Message);
+        }
+
+        [Fact]
+        public void SecondLaunchOpensTheWindowOfTheFirst()
+        {
+            App = StartApp();
+            App.MainForm.Invoke((Action)(() => ((Form)App.MainForm).Close()));
+
+            // What a second launch sends (Program.StartSafe).
+            var secondLaunch = new PipeServer<CoreMessage>("restock.posadapter.6bdcf81d-6e08-4669-9c08-2505c824ae50", () => new CoreMessage { Message = "OpenForm" });
+            secondLaunch.Start();
+            try
+            {
+                WorkerTests.WaitFor(() => !App.MainForm.IsDisposed && (bool)App.MainForm.Invoke((Func<bool>)(() => App.MainForm.Visible)), 20);
+            }
+            finally
+            {
+                try { secondLaunch.Dispose(); }
+                catch (Exception) { }
+            }
         }
     }
 }

@@ -112,13 +112,13 @@ namespace Scout.Tests
         {
             WorkerLauncher WorkerLauncher = new WorkerLauncher();
             public void Launch() { WorkerLauncher.Launch(); }
-            public void Receive(string message) { WorkerLauncher.CoreMessage.Message = message; }
         }
 
         [Fact]
-        public void RestartWorkerMessageKillsTheWorkerAndStartsAFreshOne()
+        public void RestartAskedByTheAppKillsTheWorkerAndStartsAFreshOne()
         {
             var folder = ServiceFolder("");
+            App14.App app = null;
             var domain = AppDomain.CreateDomain("service", null, new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = Path.Combine(folder, "Scout.Service14.exe.config") });
             try
             {
@@ -127,8 +127,10 @@ namespace Scout.Tests
                 WorkerTests.WaitFor(() => Workers().Length == 1, 10);
                 var first = Workers()[0];
 
-                launcher.Receive("RestartWorker_" + DateTime.UtcNow.Ticks);
-                Assert.DoesNotContain(Workers(), x => x.Id == first.Id);
+                // The tray app asks, through its pipe to the service.
+                app = IpcTests.StartApp();
+                app.RestartWorker();
+                WorkerTests.WaitFor(() => !Workers().Any(x => x.Id == first.Id), 20);
                 WorkerTests.WaitFor(() => Workers().Length == 1, 10);
                 var second = Workers()[0];
                 Thread.Sleep(2000);
@@ -136,6 +138,8 @@ namespace Scout.Tests
             }
             finally
             {
+                if (app != null)
+                    IpcTests.ExitApp(app);
                 AppDomain.Unload(domain);
                 CleanUp(folder);
             }
@@ -166,6 +170,27 @@ namespace Scout.Tests
             }
             finally
             {
+                CleanUp(folder);
+            }
+        }
+
+        [Fact]
+        public void InstallingTheAppStopsItsRunningCopyAndStartsItAfterCommit()
+        {
+            var folder = ServiceFolder("");
+            Func<Process[]> apps = () => Win32Helper.AllProcessesWithExecutableName(new[] { "Scout.App14.exe" }).ToArray();
+            var running = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "Scout.App14.exe") + "\"") { UseShellExecute = false });
+            try
+            {
+                WorkerTests.WaitFor(() => apps().Length == 1, 10);
+                // Not read through a pipe: the app started after commit would hold it open.
+                Assert.True(Process.Start(new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe Scout.App14.exe") { WorkingDirectory = folder, UseShellExecute = false }).WaitForExit(30000));
+                Assert.True(running.WaitForExit(5000));
+                WorkerTests.WaitFor(() => apps().Any(x => x.Id != running.Id), 10);
+            }
+            finally
+            {
+                Win32Helper.KillAllProcessesByExecutableName("Scout.App14.exe", true);
                 CleanUp(folder);
             }
         }
