@@ -17,24 +17,43 @@ namespace Scout.Tests
     {
         App App;
 
+        static readonly System.Collections.Generic.Dictionary<App, Tuple<SynchronizationContext, ManualResetEventSlim>> Loops = new System.Collections.Generic.Dictionary<App, Tuple<SynchronizationContext, ManualResetEventSlim>>();
+
         internal static App StartApp()
         {
             App app = null;
             var started = new ManualResetEventSlim();
+            var ended = new ManualResetEventSlim();
             AppTests.UiWork.Add(() =>
             {
-                app = new App();
-                app.OpenForm(null, null);
-                started.Set();
-                Application.Run();
+                try
+                {
+                    app = new App();
+                    app.OpenForm(null, null);
+                    Loops[app] = Tuple.Create(SynchronizationContext.Current, ended);
+                    started.Set();
+                    Application.Run();
+                }
+                finally
+                {
+                    ended.Set();
+                }
             });
             Assert.True(started.Wait(30000));
             return app;
         }
 
+        /// <summary>
+        /// Exits the app as its tray does; should its message loop still run, it is ended, so that
+        /// the tests' UI thread goes on to the next test.
+        /// </summary>
         internal static void ExitApp(App app)
         {
-            app.MainForm.Invoke((Action)app.Exit);
+            var loop = Loops[app];
+            loop.Item1.Send(_ => app.Exit(), null);
+            if (!loop.Item2.Wait(5000))
+                loop.Item1.Post(_ => Application.ExitThread(), null);
+            loop.Item2.Wait(5000);
             WorkerTests.ReleasePipes(app);
         }
 

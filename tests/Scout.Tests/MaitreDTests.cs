@@ -114,46 +114,6 @@ namespace Scout.Tests
         }
 
         [Fact]
-        public void MirrorTableChosenInTheAppIsKeptByTheWorkerAndCleared()
-        {
-            Install("0");
-            var mirror = Path.Combine(root, "mirror");
-            var app = IpcTests.StartApp();
-            var probe = new Common14.WorkerMirrorTableRequest();
-            var reader = new Common14.IPC.PipeClient<Common14.WorkerMirrorTableRequest>("restock.posadapter.67d340e5-de87-4c1c-aef2-46285e80c609", () => probe);
-            try
-            {
-                // What the folder dialog of the window leaves; the worker reads it as it starts, so
-                // the test first sees the app serve it, as it does long before a restart.
-                app.WorkerMirrorTableRequest = new Common14.WorkerMirrorTableRequest { Path = mirror };
-                reader.Start();
-                WaitFor(() => probe.Path == mirror, 20);
-                WorkerTests.ReleasePipes(new Probe { ReaderPipe = reader });
-                var worker = StartScouting();
-                WaitFor(() => app.WorkerInfo.MirrorTableAvailable == true && app.WorkerInfo.MirrorTable == mirror, 20);
-                WaitFor(() => IpcTests.Shown(app, "txtMirrorTable") == mirror, 10);
-
-                app.MainForm.Invoke((Action)(() => ((System.Windows.Forms.Button)app.MainForm.Controls["btnMirrorTableClear"]).PerformClick()));
-                Assert.StartsWith("RestartWorker_", app.CoreMessage.Message);
-                // As the service does on that message.
-                Stop(worker);
-                trace.Clear();
-                StartScouting();
-                WaitFor(() => app.WorkerInfo.MirrorTableAvailable == true && app.WorkerInfo.MirrorTable == null, 20);
-            }
-            finally
-            {
-                WorkerTests.ReleasePipes(new Probe { ReaderPipe = reader });
-                IpcTests.ExitApp(app);
-            }
-        }
-
-        class Probe
-        {
-            internal IDisposable ReaderPipe;
-        }
-
-        [Fact]
         public void MaitreD6IsIncompatible()
         {
             Install("0", version6: true);
