@@ -64,9 +64,12 @@ namespace Scout.Tests
 
         static void WithOpenApp(Action<App, Func<string, Control>> body)
         {
+            App app = null;
+            try
+            {
             OnUiThread(() =>
             {
-                var app = new App();
+                app = new App();
                 // With no worker the app's pipe resets WorkerInfo once, on its first tick: that is
                 // let pass before the test plays the worker.
                 var ticked = new ManualResetEventSlim();
@@ -80,9 +83,14 @@ namespace Scout.Tests
                 finally
                 {
                     app.Exit();
-                    WorkerTests.ReleasePipes(app);
                 }
             });
+            }
+            finally
+            {
+                if (app != null)
+                    WorkerTests.ReleasePipes(app);
+            }
         }
 
         static Color Pixel(Icon icon) => icon.ToBitmap().GetPixel(8, 8);

@@ -57,17 +57,10 @@ namespace Scout.Tests
         /// </summary>
         internal static void ReleasePipes(object program)
         {
-            // A pipe closed while a pool thread waits on it may hold the closing thread: each is
-            // disposed on a thread of its own, waited for a while.
             foreach (var field in program.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Where(x => x.Name.EndsWith("Pipe")))
             {
-                var dispose = new Thread(() =>
-                {
-                    try { ((IDisposable)field.GetValue(program))?.Dispose(); }
-                    catch (Exception) { }
-                }) { IsBackground = true };
-                dispose.Start();
-                dispose.Join(2000);
+                try { ((IDisposable)field.GetValue(program))?.Dispose(); }
+                catch (Exception) { }
             }
         }
 
