@@ -34,16 +34,14 @@ namespace Scout.Tests
 
         /// <summary>
         /// WinForms under Mono posts Application.Exit's quit message to the first thread that used
-        /// it, so every test runs its app on that one thread. Left-over quit messages are drained.
+        /// it, so every test runs its app on that one thread. Left-over quit messages are drained,
+        /// and a work that throws leaves the thread to the next.
         /// </summary>
         internal static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
 
         static AppTests()
         {
-            // Each pipe server of an app waits for its peer on a pool thread: enough threads that
-            // the other pipes are not held up behind them.
-            ThreadPool.SetMinThreads(32, 32);
-            var thread = new Thread(() => { foreach (var work in UiWork.GetConsumingEnumerable()) work(); }) { IsBackground = true };
+            var thread = new Thread(() => { foreach (var work in UiWork.GetConsumingEnumerable()) { try { work(); } catch (Exception) { } } }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
         }
