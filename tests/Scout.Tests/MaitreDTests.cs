@@ -114,6 +114,34 @@ namespace Scout.Tests
         }
 
         [Fact]
+        public void MirrorTableChosenInTheAppIsKeptByTheWorkerAndCleared()
+        {
+            Install("0");
+            var mirror = Path.Combine(root, "mirror");
+            var app = IpcTests.StartApp();
+            try
+            {
+                // What the folder dialog of the window leaves; the worker reads it as it starts.
+                app.WorkerMirrorTableRequest = new Common14.WorkerMirrorTableRequest { Path = mirror };
+                var worker = StartScouting();
+                WaitFor(() => app.WorkerInfo.MirrorTableAvailable == true && app.WorkerInfo.MirrorTable == mirror, 20);
+                WaitFor(() => IpcTests.Shown(app, "txtMirrorTable") == mirror, 10);
+
+                app.MainForm.Invoke((Action)(() => ((System.Windows.Forms.Button)app.MainForm.Controls["btnMirrorTableClear"]).PerformClick()));
+                Assert.StartsWith("RestartWorker_", app.CoreMessage.Message);
+                // As the service does on that message.
+                Stop(worker);
+                trace.Clear();
+                StartScouting();
+                WaitFor(() => app.WorkerInfo.MirrorTableAvailable == true && app.WorkerInfo.MirrorTable == null, 20);
+            }
+            finally
+            {
+                IpcTests.ExitApp(app);
+            }
+        }
+
+        [Fact]
         public void MaitreD6IsIncompatible()
         {
             Install("0", version6: true);

@@ -72,7 +72,7 @@ namespace Scout.Tests
                 WorkerTests.WaitFor(() => Workers().Select(x => x.Id).SequenceEqual(new[] { first.Id }), 5);
 
                 first.Kill();
-                WorkerTests.WaitFor(() => Workers().Length == 1 && Workers()[0].Id != first.Id, 10);
+                WorkerTests.WaitFor(() => { var now = Workers(); return now.Length == 1 && now[0].Id != first.Id; }, 10);
                 var second = Workers()[0];
 
                 Process.Start("kill", service.Id.ToString()).WaitForExit();
