@@ -5,6 +5,7 @@ using System.Drawing;
 using Scout.Common14;
 using Scout.App14.Properties;
 using System.Globalization;
+using System.Threading;
 
 namespace Scout.App14
 {
@@ -33,7 +34,9 @@ namespace Scout.App14
             NotifyIcon.ContextMenuStrip.Items.Add(new ToolStripMenuItem(Scout.Common14.Localization.Exit, null, Exit, "exit"));
 
             App.AppConfig.CultureChanged += Localize;
-            App.WorkerInfo.Changed += OnWorkerInfo;
+            // Worker news comes on the pipe's timer thread: the icon is changed on this one.
+            var ui = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+            App.WorkerInfo.Changed += info => ui.Post(_ => OnWorkerInfo(info), null);
             // Called once directly so the icon reflects the current state before the first Changed
             // event.
             OnWorkerInfo(App.WorkerInfo);

@@ -17,9 +17,10 @@ namespace Scout.Common14
     Warning,
     Error,
     Success,
-    Loop,
-    AdaptaterConnected,
-    POSInconsistent,
-    VeloceGuidelines
+    // The worker's names for the levels the app draws.
+    Loop = Success,
+    AdaptaterConnected = Success,
+    POSInconsistent = Warning,
+    VeloceGuidelines = Information
   }
 }

@@ -91,17 +91,19 @@ namespace Scout.Tests
             }
         }
 
-        static Color Pixel(Icon icon) => icon.ToBitmap().GetPixel(8, 8);
+        static Color Pixel(object picture) => (picture as Bitmap ?? ((Icon)picture).ToBitmap()).GetPixel(8, 8);
 
-        static Color Resource(string name) => Pixel((Icon)typeof(App).Assembly.GetType("Scout.App14.Properties.Resources").GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+        static Color Resource(string name) => Pixel(typeof(App).Assembly.GetType("Scout.App14.Properties.Resources").GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
 
         static void Connect(App app)
         {
             app.WorkerInfo.Id = Guid.NewGuid();
             app.WorkerInfo.Version = "14.2.0";
             app.WorkerInfo.POS = new POSInfo { Name = "MaitreD", Version = "1 2 3" };
-            app.WorkerInfo.UserStatus = UserStatus.Success;
+            app.WorkerInfo.UserStatus = new Worker14.Jobs.MaitreD_Scout__Tick().MetaStatus;
             app.WorkerInfo.Status = "AdaptaterConnected";
+            // The tray follows the worker on the UI thread's next messages.
+            Application.DoEvents();
         }
 
         [Fact]
@@ -123,14 +125,16 @@ namespace Scout.Tests
             {
                 Connect(app);
                 Assert.Equal(Resource("icon_logostatus_success"), Pixel(app.Tray.NotifyIcon.Icon));
+                Assert.Equal(Resource("image_status_success"), Pixel(((PictureBox)control("userStatus")).Image));
                 Assert.Equal("Adaptateur connecté", control("txtStatus").Text);
                 Assert.Equal("14.2.0", control("txtAdapter").Text);
                 Assert.Equal("MaitreD ( Version : 123 )", control("txtPOS").Text);
 
                 app.WorkerInfo.Status = "NoSuchStatus";
                 Assert.Equal("…", control("txtStatus").Text);
-                app.WorkerInfo.UserStatus = UserStatus.Error;
-                Assert.Equal(Resource("icon_logostatus_error"), Pixel(app.Tray.NotifyIcon.Icon));
+                app.WorkerInfo.UserStatus = new Worker14.Jobs.POS__Unknown().MetaStatus;
+                Application.DoEvents();
+                Assert.Equal(Resource("icon_logostatus_warning"), Pixel(app.Tray.NotifyIcon.Icon));
             });
         }
 
