@@ -83,8 +83,11 @@ namespace Scout.Common14
 
         public ConverterProcess Start()
         {
-            if (Find() != null)
+            var running = Find();
+            if (running != null)
             {
+                // Find's ConverterProcess is not handed on, so its minimizer is stopped here.
+                running.StopMinimizer();
                 throw new Exception("A converter is already running.");
             }
 

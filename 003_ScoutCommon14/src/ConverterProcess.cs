@@ -52,6 +52,8 @@ namespace Scout.Common14
             Process.Kill();
 
             Process.WaitForExit();                
+
+            MinimizeTimer.Dispose();
         }
 
         public void StartMinimizer()
@@ -171,9 +173,8 @@ namespace Scout.Common14
                 .Windows("Button", "OK")
                 .ToList();
 
-            // Throws only when both counts are wrong; a single mismatch continues and ElementAt
-            // can then throw.
-            if (edits.Count() != 2 && buttons.Count() != 1)
+            // Throws when either count is wrong, before ElementAt could.
+            if (edits.Count() != 2 || buttons.Count() != 1)
             {
                 throw new Exception("Unable to find login window controls.");
             }

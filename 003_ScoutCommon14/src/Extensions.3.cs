@@ -192,6 +192,7 @@ namespace Scout.Common14 {
 						if (directoryName.Length > 0)
 							Directory.CreateDirectory(directoryName);
 
+						using (zipStream)
 						using (var fs = File.Create(fullZipToPath)) {
 							StreamUtils.Copy(zipStream, fs, buffer);
 						}
@@ -217,12 +218,12 @@ namespace Scout.Common14 {
 		}
 
 		/// <summary>
-		/// Returns false for an archive that fails the test. Unlike IsZip, a file that cannot be
-		/// opened throws here.
+		/// Returns false for an archive whose headers fail the test; entry data is not tested, as
+		/// that needs the password. Unlike IsZip, a file that cannot be opened throws here.
 		/// </summary>
 		public static Boolean IsPasswordProtected(FileInfo file) {
 			using (var sample = new ZipFile(file.FullName)) {
-				if (sample.TestArchive(true)) {
+				if (sample.TestArchive(false)) {
 					foreach (ZipEntry entry in sample) {
 						if (entry.IsCrypted)
 							return true;

@@ -145,8 +145,10 @@ namespace Scout.Common14
             {
                 // Blocks until the child exits, so the next step sees its output.
                 ProcessStartInfo startInfo = new ProcessStartInfo(exe.FullName, string.Join(" ", args.Select(x => QuoteArgument(x)).ToArray()));
-                Process process = Process.Start(startInfo);
-                process.WaitForExit();
+                using (Process process = Process.Start(startInfo))
+                {
+                    process.WaitForExit();
+                }
             }
             catch (Exception e)
             {
@@ -166,8 +168,10 @@ namespace Scout.Common14
                     startInfo.WorkingDirectory = workingDirectory.FullName;
                 }
 
-                Process process = Process.Start(startInfo);
-                process.WaitForExit();
+                using (Process process = Process.Start(startInfo))
+                {
+                    process.WaitForExit();
+                }
             }
             catch (Exception e)
             {
@@ -302,7 +306,7 @@ namespace Scout.Common14
         {
             DirectoryInfo pd = new DirectoryInfo(packagesDirectory);
             return pd.GetFiles().ToList()
-                .OrderByDescending(x => x.Name)
+                .OrderByDescending(x => new Version(x.Name.Split('-')[0]))
                 .First();
         }
 

@@ -22,8 +22,8 @@ namespace Scout.Common14
         public JobContext(Guid id, DateTime date)
             : this()
         {
-            Id = Guid.NewGuid();
-            Date = DateTime.UtcNow;
+            Id = id;
+            Date = date;
         }
 
         #endregion //ctors

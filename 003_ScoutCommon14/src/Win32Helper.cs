@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Security;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace Scout.Common14
 {
@@ -57,17 +54,6 @@ namespace Scout.Common14
         public static string ComputeHash(Dictionary<string, string> values)
         {
             return GetHashSha256(string.Join("\n", values.OrderBy(x => x.Key, StringComparer.Ordinal).Select(x => x.Key + "=" + x.Value)));
-        }
-
-        /// <summary>
-        /// Accepts the certificates of hosts matching the pattern ('*' for any) even when they
-        /// do not validate.
-        /// </summary>
-        public static void StartSSLCertificationPatch(string hostPattern)
-        {
-            var regex = new Regex("^" + Regex.Escape(hostPattern).Replace(@"\*", ".*") + "$", RegexOptions.IgnoreCase);
-            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, errors) =>
-                errors == SslPolicyErrors.None || hostPattern == "*" || (sender is HttpWebRequest request && regex.IsMatch(request.RequestUri.Host));
         }
 
         /// <summary>

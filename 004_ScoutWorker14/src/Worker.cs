@@ -74,8 +74,6 @@ namespace Scout.Worker14 {
 
         public override void Start() {
 
-            Win32Helper.StartSSLCertificationPatch("*");
-
             // The server answers local readers with a new snapshot each time. The two clients
             // below are given getters for the requests held on the job context.
             WorkerInfoPipe = new PipeServer<WorkerInfo>("restock.posadapter.b7c1ce2c-653d-4fa3-b81b-f12f0575ba1d", () => {

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using ICSharpCode.SharpZipLib.Zip;
 using Scout.Common14;
+using Scout.Common14.Aws;
 using Xunit;
 
 namespace Scout.Tests
@@ -83,6 +86,47 @@ namespace Scout.Tests
             Assert.Equal(config.Context.Id, loaded.Context.Id);
             Assert.Equal("us-east-1", loaded.Aws.Region);
             config.FileDirectory.Delete(true);
+        }
+
+        [Fact]
+        public void S3FailuresReachTheCaller()
+        {
+            using (var context = new AwsContext(Guid.NewGuid(), S3StandIn.AwsConfig))
+                Assert.ThrowsAny<Exception>(() => context.AwsHelper.S3_Download("missing.json", Win32Helper.GetTempDirectory()));
+            var config = S3StandIn.AwsConfig;
+            config.Bucket = "no-such-bucket";
+            using (var context = new AwsContext(Guid.NewGuid(), config))
+            {
+                Assert.ThrowsAny<Exception>(() => context.List("inbound", ".microsrequest.json"));
+                Assert.ThrowsAny<Exception>(() => context.AwsHelper.S3_List(context.Id.ToString()));
+                Assert.ThrowsAny<Exception>(() => context.AwsHelper.S3_ListObj(context.Id.ToString(), ".artefact"));
+            }
+        }
+
+        [Fact]
+        public void TypedDownloadLeavesNoTemporaryFiles()
+        {
+            using (var context = new AwsContext(Guid.NewGuid(), S3StandIn.AwsConfig))
+            {
+                var id = Guid.NewGuid();
+                var name = "lock-" + id + ".json";
+                context.AwsHelper.S3_Upload(name, new AwsContextLock { Id = id });
+                Assert.Equal(id, context.AwsHelper.S3_Download<AwsContextLock>(name).Id);
+                Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), "restock-*").Where(x => File.Exists(Path.Combine(x, name))));
+            }
+        }
+
+        [Fact]
+        public void ArchiveWithEncryptedEntriesIsPasswordProtected()
+        {
+            var file = Win32Helper.GetTempFile("protected.zip");
+            using (var zip = new ZipOutputStream(file.Create()) { Password = "secret" })
+            {
+                zip.PutNextEntry(new ZipEntry("check.xml"));
+                zip.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            }
+            Assert.True(file.IsPasswordProtected());
+            file.Directory.Delete(true);
         }
     }
 }

@@ -111,6 +111,11 @@ namespace Scout.Tests
             Assert.Contains("PathBoFloorInterface = " + FloorInterface, File.ReadAllText(BoIni));
             Assert.Contains("Interface = 1", File.ReadAllText(TableManagement));
             Assert.Contains("InterfaceName = Xml Générique", File.ReadAllText(TableManagement));
+
+            // A scout given no environment records that it did not adapt.
+            var scout = new Worker14.Scouting.MaitreD.BreadcrumbScout(new Worker14.Scouting.ScoutConfig(), () => { }, null, null);
+            scout.Adapt(null, null, null);
+            Assert.False(scout.AdaptationResume.Adapted);
         }
 
         [Fact]
@@ -161,6 +166,12 @@ namespace Scout.Tests
             File.WriteAllText(Path.Combine(FloorInterface, "crumb.xml"), "<crumb/>");
             WaitFor(() => Uploads("crumb.xml", "maitred-fibreadcrumb.artefact").Any());
             Stop(first);
+            using (var client = new Amazon.S3.AmazonS3Client("test", "test", Amazon.RegionEndpoint.USEast1))
+            {
+                // A breadcrumb downloaded back is the file that was uploaded.
+                var crumb = new Common14.MaitreD.FIBreadcrumb.Artefact.S3Info(client, S3StandIn.Bucket, Uploads("crumb.xml", "maitred-fibreadcrumb.artefact").Single()).Download(client);
+                Assert.Equal("<crumb/>", File.ReadAllText(crumb.File.FullName));
+            }
 
             StartScouting();
             File.WriteAllText(Archive("20240102.zip"), "");

@@ -107,6 +107,74 @@ namespace Scout.Tests
         }
 
         [Fact]
+        public void ReplyThatIsNoSoapChangesNoCursor()
+        {
+            // A host in front of the POS answers with a page of its own.
+            var listener = new System.Net.HttpListener();
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            var url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var page = System.Text.Encoding.UTF8.GetBytes("<html>Busy</html>");
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                while (listener.IsListening)
+                    try { using (var response = listener.GetContext().Response) response.OutputStream.Write(page, 0, page.Length); }
+                    catch (Exception) { }
+            });
+            try
+            {
+                var workspace = new Common14.Micros.Workspace();
+                var open = new Common14.Micros.CheckCursor { CheckNumber = 301, CheckSeq = 1 };
+                workspace.Cursors[open.Id] = open;
+                var helper = new Common14.Micros.ApiHelper(url);
+                helper.RefreshOpenedCursors(workspace);
+                helper.FetchNewChecks(workspace);
+                Assert.True(open.Opened);
+                Assert.Single(workspace.Cursors);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Keeps the lines traced while a test runs.
+        /// </summary>
+        class TraceLines : TraceListener
+        {
+            public readonly List<string> Lines = new List<string>();
+            public override void Write(string message) { }
+            public override void WriteLine(string message) { lock (Lines) Lines.Add(message); }
+            public int Count(string text) { lock (Lines) return Lines.Count(x => x != null && x.Contains(text)); }
+        }
+
+        [Fact]
+        public void ReceiverTracesARequestThatFailsAndWaitsBeforeTheNextTry()
+        {
+            var proxy = Guid.NewGuid();
+            PutDirectives(ProxyBucket, proxy, new { ServiceHost = "http://127.0.0.1:1/", ProxyMode = "receiver" });
+            using (var client = Client())
+                client.PutObject(new PutObjectRequest { BucketName = ProxyBucket, Key = "context/" + proxy + "/inbound/" + Guid.NewGuid() + ".microsrequest.json", ContentBody = "{" });
+            var trace = new TraceLines();
+            Trace.Listeners.Add(trace);
+            try
+            {
+                WorkerTests.StartWorker(proxy, ProxyBucket);
+                WorkerTests.WaitFor(() => trace.Count(" Micros_Scout_ProxyReceiver") >= 5);
+                Assert.True(trace.Count("Sleeping...") >= trace.Count(" Micros_Scout_ProxyReceiver") - 1);
+                Assert.True(trace.Count("JsonReaderException") > 0);
+            }
+            finally
+            {
+                Trace.Listeners.Remove(trace);
+            }
+        }
+
+        [Fact]
         public void EmitterGetsTheChecksThroughTheReceiverOfItsProxyContext()
         {
             var now = DateTime.UtcNow;

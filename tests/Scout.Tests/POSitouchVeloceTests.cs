@@ -107,14 +107,26 @@ namespace Scout.Tests
         public void CheckKeptInTheInboundFolderIsUploadedOnce()
         {
             var check = Path.Combine(DefaultInbound, "check-" + Guid.NewGuid() + ".xml");
-            RunWorkerProgram("\"Scout\":{\"deleteAfter\":false},", check, context =>
+            // A running back office whose virtual path ends with a separator.
+            var backOffice = Path.Combine(Path.GetTempPath(), "positouch-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(backOffice);
+            File.WriteAllText(Path.Combine(backOffice, "spcwin.ini"), "[VIRTUAL]\r\nVirtualPath00=c:\\spcwin\\data;\r\n");
+            var posiw = StartStandIn("positouch/posiw.cs", backOffice, "posiw.exe");
+            try
             {
-                File.WriteAllText(check, "<Check Number=\"3\"/>");
-                WaitFor(() => Artefacts(context, check).Any());
-                Thread.Sleep(3000);
-                Assert.Single(Artefacts(context, check));
-                Assert.True(File.Exists(check));
-            });
+                RunWorkerProgram("\"Scout\":{\"deleteAfter\":false},", check, context =>
+                {
+                    File.WriteAllText(check, "<Check Number=\"3\"/>");
+                    WaitFor(() => Artefacts(context, check).Any());
+                    Thread.Sleep(3000);
+                    Assert.Single(Artefacts(context, check));
+                    Assert.True(File.Exists(check));
+                });
+            }
+            finally
+            {
+                Stop(posiw, backOffice);
+            }
         }
 
         [Fact]

@@ -30,5 +30,29 @@ namespace Scout.Tests
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void ServerStoppedWhileItWaitsForAClientServesNoMore()
+        {
+            var key = "restock.posadapter.test-" + Guid.NewGuid();
+            var served = 0;
+            var server = new PipeServer<WorkerInfo>(key, () => { served++; return new WorkerInfo(); });
+            var client = new PipeClient<WorkerInfo>(key, () => new WorkerInfo());
+            server.Start();
+            System.Threading.Thread.Sleep(500);
+            server.Stop();
+            client.Start();
+            try
+            {
+                // The exchange under way ends; no other follows.
+                WorkerTests.WaitFor(() => served > 0, 20);
+                System.Threading.Thread.Sleep(2000);
+                Assert.Equal(1, served);
+            }
+            finally
+            {
+                client.Stop();
+            }
+        }
     }
 }

@@ -45,7 +45,6 @@ namespace Scout.Tests
                         endpoint = "https://127.0.0.1:" + port;
                         System.Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", endpoint);
                     }
-                    Scout.Common14.Win32Helper.StartSSLCertificationPatch("*");
                     return endpoint;
                 }
             }

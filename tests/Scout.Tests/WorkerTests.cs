@@ -93,6 +93,10 @@ namespace Scout.Tests
             Assert.Contains(keys, x => x.StartsWith("context/" + context + "/workspace/") && x.EndsWith("/environment.json"));
             Assert.DoesNotContain(keys, x => x.EndsWith("/pos.json"));
             Assert.Contains("context/" + context + "/lock.json", keys);
+
+            // The running worker leaves certificates checked: one that does not name its host is refused.
+            var error = Assert.Throws<System.Net.WebException>(() => System.Net.WebRequest.Create(new UriBuilder(S3StandIn.Endpoint) { Host = "localhost" }.Uri).GetResponse().Dispose());
+            Assert.Equal(System.Net.WebExceptionStatus.TrustFailure, error.Status);
         }
 
         [Fact]

@@ -126,8 +126,8 @@ namespace Scout.Common14.Aws
 
         public IEnumerable<S3FileInfo> List(string path, string extension)
         {
-            // This prefix is "{Id}/path", not the "context/{Id}/" form PathOf builds, unless the
-            // helper's key modifier is also applied to it.
+            // S3_List puts "context/" before the directory itself, so this lists
+            // "context/{Id}/path", the folder PathOf names.
             return AwsHelper.S3_List(Id.ToString() + "/" + path, extension);
         }
 

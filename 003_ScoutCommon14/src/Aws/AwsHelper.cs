@@ -262,11 +262,12 @@ namespace Scout.Common14.Aws
                         // Extract and prepare file.
                         var unzipped = Win32Helper.GetTempDirectory();
                         ZipHelper.Uncompress(temp, unzipped);
-                        temp.Delete();
+                        temp.Directory.DeleteSafeSync();
                         temp = unzipped.GetFiles().First();
                     }
 
                     obj = JsonConvert.DeserializeObject<T>(File.ReadAllText(temp.FullName));
+                    temp.Directory.DeleteSafeSync();
                 }
             }
             catch (Exception ex)
@@ -365,6 +366,7 @@ namespace Scout.Common14.Aws
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -496,6 +498,7 @@ namespace Scout.Common14.Aws
             }
             catch (Exception)
             {
+                throw;
             }
 
             return response;
@@ -532,6 +535,7 @@ namespace Scout.Common14.Aws
             }
             catch (Exception)
             {
+                throw;
             }
 
             return response.Select(x => new S3FileInfo(S3Client, Bucket, x.Key)).ToList();
@@ -584,6 +588,7 @@ namespace Scout.Common14.Aws
             }
             catch (Exception)
             {
+                throw;
             }
 
             return response;

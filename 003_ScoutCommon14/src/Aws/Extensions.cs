@@ -70,8 +70,8 @@ namespace Scout.Common14.Aws
 
         /// <summary>
         /// Writes TLS diagnostics to the console and forces TLS 1.2 on every call before listing.
-        /// Errors while listing are only printed, so a failure mid-way returns the objects gathered
-        /// so far.
+        /// Errors while listing are printed and rethrown, so a failure mid-way returns no partial
+        /// list.
         /// </summary>
         public static IEnumerable<S3FileInfo> List(
            this AmazonS3Client client,
@@ -117,6 +117,7 @@ namespace Scout.Common14.Aws
             }catch(Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
 
             // Lazy projection: S3FileInfo objects are created on enumeration.

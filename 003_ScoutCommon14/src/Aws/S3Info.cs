@@ -78,7 +78,7 @@ namespace Scout.Common14.Aws
         {
             try
             {
-                return DateTime.ParseExact(this.MetadataCollection[name], "o", DateTimeFormatInfo.InvariantInfo);
+                return DateTime.ParseExact(this.MetadataCollection[name], "o", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.RoundtripKind);
             }
             catch
             {

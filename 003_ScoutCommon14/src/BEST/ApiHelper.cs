@@ -18,8 +18,8 @@ namespace Scout.Common14.BEST
         }
 
         /// <summary>
-        /// Returns the first *.mdb whose yyyyMMdd name is later than cursor, in name order (the
-        /// order NTFS lists them in; other file systems may not).
+        /// Returns the earliest *.mdb day later than cursor: the yyyyMMdd names are sorted, since
+        /// not every file system lists them in order.
         /// </summary>
         public DateTime? GetNextDay(DateTime cursor)
         {

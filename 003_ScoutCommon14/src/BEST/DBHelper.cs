@@ -90,11 +90,10 @@ namespace Scout.Common14.BEST
                 {
                     foreach (var table in tables)
                     {
-                        OdbcCommand cmd = new OdbcCommand("SELECT TOP 1 * FROM " + table, conn);
-
+                        using (OdbcCommand cmd = new OdbcCommand("SELECT TOP 1 * FROM " + table, conn))
                         try
                         {
-                            cmd.ExecuteReader();
+                            cmd.ExecuteReader().Close();
                         }
                         catch (Exception e)
                         {

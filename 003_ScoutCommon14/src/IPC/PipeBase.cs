@@ -30,6 +30,10 @@ namespace Scout.Common14.IPC
         protected string Key;
         private TPipeStream Pipe;
         private System.Timers.Timer Timer;
+        /// <summary>
+        /// Set by Stop, so that a tick that is running then does not start the timer again.
+        /// </summary>
+        private bool Stopped;
         private const int Frequency = 100;
         private TFacilitator Facilitator;
 
@@ -70,22 +74,22 @@ namespace Scout.Common14.IPC
                 // skipped.
                 if (this.Mutex.WaitOne(TimeSpan.Zero, true))
                 {
-                    // The timer stays stopped while Work runs and always restarts in finally, even
-                    // when an exception is swallowed.
+                    // The timer stays stopped while Work runs and restarts in finally, even when an
+                    // exception is swallowed, unless Stop was called meanwhile.
                     Timer.Stop();
                     try { Work(); return; }
                     catch (Exception) { return; }
-                    finally { this.Mutex.ReleaseMutex(); Timer.Start(); }
+                    finally { this.Mutex.ReleaseMutex(); lock (Timer) { if (!Stopped) Timer.Start(); } }
                 }
             });
         }
         public void Start()
         {
-            Timer.Start();
+            lock (Timer) { Stopped = false; Timer.Start(); }
         }
         public void Stop()
         {
-            Timer.Stop();
+            lock (Timer) { Stopped = true; Timer.Stop(); }
             // Clearing the last data and date makes the next start treat its first data as new.
             LastData = null;
             LastDate = null;
@@ -201,6 +205,7 @@ namespace Scout.Common14.IPC
         public void Dispose()
         {
             Timer.Dispose();
+            Mutex.Dispose();
             if (Pipe != null)
             {
                 Pipe_Trash(Pipe);

@@ -27,7 +27,7 @@ namespace Scout.Common14.MaitreD
         /// Set whenever Set changes a value, and cleared by Load.
         /// </summary>
         public bool dirty = false;
-        private List<IniData> parts { get; set; }
+        private List<IniData> parts { get; set; } = new List<IniData>();
         private string raw { get; set; }
         /// <summary>
         /// Updates every part whose section matches, so duplicated sections all receive the value;

@@ -319,12 +319,12 @@ namespace Scout.Common14.MaitreD
         }
 
         /// <summary>
-        /// Inverse of ExtractFiscalDate: 31 January 2024 becomes "20240131". Uses the current
-        /// culture's calendar since no culture is passed.
+        /// Inverse of ExtractFiscalDate: 31 January 2024 becomes "20240131", in the Gregorian
+        /// calendar of the invariant culture that ExtractFiscalDate parses with.
         /// </summary>
         public static String ToFiscalDateStr(DateTime date)
         {
-            return date.ToString("yyyyMMdd");
+            return date.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
         }
     }
 }

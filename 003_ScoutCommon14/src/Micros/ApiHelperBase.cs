@@ -52,7 +52,8 @@ namespace Scout.Common14.Micros
 
         /// <summary>
         /// An open cursor that the host no longer lists as open is marked closed. Closed and
-        /// unknown checks are both treated as closed here.
+        /// unknown checks are both treated as closed here. A failed reply (no list) changes
+        /// nothing.
         /// </summary>
         public void RefreshOpenedCursors(Workspace workspace)
         {
@@ -60,6 +61,10 @@ namespace Scout.Common14.Micros
             if (openCursors.Any())
             {
                 var openChecks = GetChecks(openCursors.Select(x => x.CheckNumber), null, false);
+                if (openChecks == null)
+                {
+                    return;
+                }
                 foreach (var openedCursor in openCursors)
                 {
                     if (!openChecks.Any(x => x.Id() == openedCursor.Id))
@@ -75,10 +80,18 @@ namespace Scout.Common14.Micros
             // Value is safe here because the property has a default, unless a loaded workspace
             // holds null.
             var allChecks = GetChecks(null, workspace.LatestOpenCheckTime.Value, true);
+            if (allChecks == null)
+            {
+                return;
+            }
             allChecks = allChecks.Where(x => workspace.LatestOpenCheckTime.Value < x.CheckOpenTime).ToList();
             if (allChecks.Any())
             {
                 var openChecks = GetChecks(allChecks.Select(x => x.CheckNum).ToList(), null, false);
+                if (openChecks == null)
+                {
+                    return;
+                }
 
                 // A check counts as closed when the second query, which asks for open checks only,
                 // does not return it.

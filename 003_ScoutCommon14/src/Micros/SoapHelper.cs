@@ -11,6 +11,12 @@ namespace Scout.Common14.Micros
     public static class SoapHelper
     {
         /// <summary>
+        /// A serializer built with a root attribute is not cached by the framework, and each one
+        /// emits an assembly, so one is kept per type and root name.
+        /// </summary>
+        private static readonly Dictionary<Tuple<Type, string>, XmlSerializer> Serializers = new Dictionary<Tuple<Type, string>, XmlSerializer>();
+
+        /// <summary>
         /// Returns default(T) on empty input, on any parse error or on an unexpected shape. The
         /// body must hold outerName, which must hold exactly one inerName child.
         /// </summary>
@@ -44,7 +50,15 @@ namespace Scout.Common14.Micros
                                     // Namespaces are turned off so that prefixed element names
                                     // still match the serializer's plain root name.
                                     reader.Namespaces = false;
-                                    XmlSerializer serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(inerName));
+                                    XmlSerializer serializer;
+                                    lock (Serializers)
+                                    {
+                                        var key = Tuple.Create(typeof(T), inerName);
+                                        if (!Serializers.TryGetValue(key, out serializer))
+                                        {
+                                            Serializers[key] = serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(inerName));
+                                        }
+                                    }
                                     return (T)serializer.Deserialize(reader);
                                 }
                             }

@@ -159,10 +159,10 @@ namespace Scout.Common14.POSitouch
                 if (pathsCollection.Any())
                 {
                     // Each value may hold several paths separated by ';' and is lowercased first.
-                    // An empty segment would make the DirectoryInfo constructor throw.
+                    // Empty segments are dropped, since the DirectoryInfo constructor throws on them.
                     paths = pathsCollection
                                 .Select(x => x.Value.ToLowerInvariant())
-                                .SelectMany(x => x.Split(';'))
+                                .SelectMany(x => x.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                                 .Select(x => new DirectoryInfo(x)).ToList();
                 }
             }

@@ -104,9 +104,11 @@ namespace Scout.Worker14.Jobs
                }
             }
          }
-         catch (Exception)
+         catch (Exception ex)
          {
-            // On failure the loop restarts at once without sleeping.
+            // On failure the error is traced and the loop restarts after the same short sleep.
+            ex.Trace();
+            SleepBit();
             to = typeof(Micros_Scout_ProxyReceiver);
          }
 

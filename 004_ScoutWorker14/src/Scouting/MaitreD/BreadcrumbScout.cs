@@ -39,12 +39,12 @@ namespace Scout.Worker14.Scouting.MaitreD
             try
             {
                 #region Pre requisite
-                // The environment null check shares a branch that dereferences environment, so a
-                // null environment throws here and ends in the catch, which dereferences it again.
+                // A null environment only gets the resume on this scout.
                 if (environment == null || !environment.MaitreD.BackOfficeConfigFile.Exists || environment.MaitreD.BackOfficeConfigData == null || !environment.MaitreD.TableManagementConfigFile.Exists || environment.MaitreD.TableManagementConfigData == null)
                 {
-                    environment.MaitreDFloorInterfaceAdaptation = new FloorInterfaceAdaptationResume { Adapted = false, Message = "FloorInterface_EnvironmentNotConsistent" };
-                    this.AdaptationResume = environment.MaitreDFloorInterfaceAdaptation;
+                    this.AdaptationResume = new FloorInterfaceAdaptationResume { Adapted = false, Message = "FloorInterface_EnvironmentNotConsistent" };
+                    if (environment != null)
+                        environment.MaitreDFloorInterfaceAdaptation = this.AdaptationResume;
                     return;
                 }
 

@@ -41,12 +41,14 @@ namespace Scout.Common14.MaitreD.FIBreadcrumb.Artefact
 		}
 
 		/// <summary>
-		/// Copies via the S3 file object into directory under FileName; no unzip step is applied.
+		/// Downloads into directory, unzipping what Upload zipped, so the file is FileName.
 		/// </summary>
 		public W32Info Download(AmazonS3Client client, DirectoryInfo directory)
 		{
+            AwsHelper.S3_Download(client, BucketName, AwsObjectKeyBucketless, directory);
+
             // check local success
-            var local = File.CopyToLocal(Path.Combine(directory.FullName, FileName));
+            var local = new FileInfo(Path.Combine(directory.FullName, FileName));
 
 			return new W32Info(BucketName, ObjectContextId.Value, ObjectWorkspaceId.Value, ObjectId.Value, ObjectGroupId.Value, local, FileHash);
 		}

@@ -47,8 +47,7 @@ namespace Scout.Common14.MaitreD.SalesByFiscalDate.Artefact
         /// <returns></returns>
         public S3Info Upload(AmazonS3Client client)
         {
-            // Zipped on upload, while Download asks for no unzip, so the local copy keeps the
-            // stored form.
+            // Zipped on upload; Download unzips it back to the original file.
             var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, meta: Metas.ToAwsMetas(), config: new AwsHelperS3UploadConfig
             {
                 Zip = true 
@@ -93,11 +92,11 @@ namespace Scout.Common14.MaitreD.SalesByFiscalDate.Artefact
 
 		public W32Info Download(AmazonS3Client client, DirectoryInfo directory)
 		{
-			// No file name override is given, so the local path built below assumes the downloaded
-			// name equals FileName.
+			// The stored zip is unpacked, so the local path built below is the original file, named
+			// FileName.
 			AwsHelper.S3_Download(client, BucketName, AwsObjectKeyBucketless, directory, new AwsHelperS3Download2FileConfig
 			{
-				Unzip = false
+				Unzip = true
 			});
 
 			// check local success

@@ -47,7 +47,7 @@ namespace Scout.Common14.MaitreD.SalesUnits.Artefact
         /// <returns></returns>
         public S3Info Upload(AmazonS3Client client)
         {
-            // Zipped on upload; downloads below keep it zipped.
+            // Zipped on upload; downloads below unzip it.
             var metaS3Info = AwsHelper.S3_Upload(client, BucketName, AwsObjectKeyBucketless, File, null, meta: Metas.ToAwsMetas(), config: new AwsHelperS3UploadConfig { Zip = true });
             return new S3Info(metaS3Info, null);
         }
@@ -89,8 +89,8 @@ namespace Scout.Common14.MaitreD.SalesUnits.Artefact
 
 		public W32Info Download(AmazonS3Client client, DirectoryInfo directory)
 		{
-			// Without a file name override, the local name is assumed to equal FileName.
-			AwsHelper.S3_Download(client, BucketName, AwsObjectKeyBucketless, directory, new AwsHelperS3Download2FileConfig { Unzip = false });
+			// The stored zip is unpacked to the original file, named FileName.
+			AwsHelper.S3_Download(client, BucketName, AwsObjectKeyBucketless, directory, new AwsHelperS3Download2FileConfig { Unzip = true });
 
 			// check local success
 			var local = new FileInfo(Path.Combine(directory.FullName, FileName));
