@@ -37,7 +37,6 @@ namespace Scout.App14
 
         private void OnServiceInfo(ServiceInfo info)
         {
-            this.OnServiceInfo(info);
         }
         /// <summary>
         /// Full refresh of every field from one snapshot. Used on load, on culture change and on
@@ -92,8 +91,12 @@ namespace Scout.App14
                 this.btnPair.Enabled = enabled;
                 this.btnMirrorTable.Enabled = enabled;
                 this.btnMirrorTableClear.Enabled = this.App.WorkerInfo?.MirrorTable?.IsRelevant() ?? false;
-                this.txtStatus.Text = text;
-                this.SetUserStatusFeedback(userStatus);
+                // With an id, the status text was just set above and the icon is the worker's own.
+                if (id == null)
+                {
+                    this.txtStatus.Text = text;
+                    this.SetUserStatusFeedback(userStatus);
+                }
             }));
         }
         /// <summary>
@@ -374,7 +377,7 @@ namespace Scout.App14
             // empty object "{}" becomes "e30=".
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(App.WorkerInfo);
             var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
-            OpenUrl($"https://www.vendor.example/support?topic=posadapter&data={encoded}");
+            OpenUrl($"https://www.vendor.example/support?topic=posadapter&data={Uri.EscapeDataString(encoded)}");
         }
 
         /// <summary>

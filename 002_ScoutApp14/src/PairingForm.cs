@@ -24,6 +24,7 @@ namespace Scout.App14
         private void Configure_Load(object sender, EventArgs e)
         {
             App.AppConfig.CultureChanged += OnAppCulture;
+            FormClosed += (s, a) => App.AppConfig.CultureChanged -= OnAppCulture;
             OnAppCulture(App.AppConfig.Culture);
 
             // Setting Text raises TextChanged, which recomputes whether Save is enabled.

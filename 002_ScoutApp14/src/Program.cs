@@ -64,7 +64,8 @@ namespace Scout.App14
                 catch (AbandonedMutexException)
                 {
                     // Ownership passes to this thread when the previous owner ended without
-                    // releasing, so it is released here.
+                    // releasing, so this copy runs, then releases it.
+                    Start();
                     mutex.ReleaseMutex();
                 }
             }

@@ -130,6 +130,11 @@ namespace Scout.Tests
                 Assert.Equal("14.2.0", control("txtAdapter").Text);
                 Assert.Equal("MaitreD ( Version : 123 )", control("txtPOS").Text);
 
+                // A worker started afresh in the same state keeps its status and picture.
+                app.WorkerInfo.Id = Guid.NewGuid();
+                Assert.Equal("Adaptateur connecté", control("txtStatus").Text);
+                Assert.Equal(Resource("image_status_success"), Pixel(((PictureBox)control("userStatus")).Image));
+
                 app.WorkerInfo.Status = "NoSuchStatus";
                 Assert.Equal("…", control("txtStatus").Text);
                 app.WorkerInfo.UserStatus = new Worker14.Jobs.POS__Unknown().MetaStatus;
@@ -250,7 +255,7 @@ namespace Scout.Tests
                 ((Button)control("btnHelp")).PerformClick();
             });
             for (var i = 0; i < 100 && !File.Exists(log); i++) Thread.Sleep(100);
-            Assert.Equal("https://www.vendor.example/support?topic=posadapter&data=" + data, File.ReadAllText(log).Trim());
+            Assert.Equal("https://www.vendor.example/support?topic=posadapter&data=" + Uri.EscapeDataString(data), File.ReadAllText(log).Trim());
         }
 
         [Fact]
