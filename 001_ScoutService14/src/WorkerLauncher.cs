@@ -19,6 +19,10 @@ namespace Scout.Service14
         private PipeClient<CoreMessage> CoreMessagePipe;
         private PipeServer<ServiceInfo> ServiceInfoPipe;
         private Timer Timer;
+        /// <summary>
+        /// Taken by the restart and by each start, so that a kill and a start never interleave.
+        /// </summary>
+        private readonly object StartLock = new object();
 
         public CoreMessage CoreMessage { get; set; }
 
@@ -73,8 +77,11 @@ namespace Scout.Service14
                     }
 
                     // Processes with that name are killed before a fresh start.
-                    Win32Helper.KillAllProcessesByExecutableName(executableName, true);
-                    Start();
+                    lock (StartLock)
+                    {
+                        Win32Helper.KillAllProcessesByExecutableName(executableName, true);
+                        Start();
+                    }
                 }
             }
         }
@@ -83,6 +90,7 @@ namespace Scout.Service14
         {
             // Nothing is launched when inactive or when the executable is missing; the check
             // repeats on every tick.
+            lock (StartLock)
             if (Active && WorkerExecutable.Exists)
             {
                 string executableName = WorkerExecutable.Name;
@@ -94,7 +102,7 @@ namespace Scout.Service14
 
                 // The computed executableName is not used here; the full path is always launched.
                 var startInfo = new ProcessStartInfo {FileName = WorkerExecutable.FullName};
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.Dispose();
             }
         }
 
