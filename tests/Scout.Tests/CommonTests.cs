@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 using Scout.Common14;
 using Scout.Common14.Aws;
@@ -112,7 +111,7 @@ namespace Scout.Tests
                 var name = "lock-" + id + ".json";
                 context.AwsHelper.S3_Upload(name, new AwsContextLock { Id = id });
                 Assert.Equal(id, context.AwsHelper.S3_Download<AwsContextLock>(name).Id);
-                Assert.Empty(Directory.GetDirectories(Path.GetTempPath(), "restock-*").Where(x => File.Exists(Path.Combine(x, name))));
+                Assert.DoesNotContain(Directory.GetDirectories(Path.GetTempPath(), "restock-*"), x => File.Exists(Path.Combine(x, name)));
             }
         }
 
