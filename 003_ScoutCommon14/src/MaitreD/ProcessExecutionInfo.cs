@@ -20,18 +20,18 @@ namespace Scout.Common14.MaitreD
             {
                 // First looks for an explicit file argument, then falls back to a data directory
                 // argument.
-                this.BackOfficeConfigFile = this.SearchConfig_A(Constants.BackOfficeConfigCommandLineArgumentPatterns, Constants.BackOfficeConfigName);
+                this.BackOfficeConfigFile = this.SearchConfigFile(Constants.BackOfficeConfigCommandLineArgumentPatterns, Constants.BackOfficeConfigName);
             }
             if (this.BackOfficeConfigFile == null)
             {
-                this.BackOfficeConfigFile = this.SearchConfig_B(Constants.BackOfficeDataDirectoryCommandLineArgumentPatterns, Constants.BackOfficeConfigName);
+                this.BackOfficeConfigFile = this.SearchConfigInDataDirectory(Constants.BackOfficeDataDirectoryCommandLineArgumentPatterns, Constants.BackOfficeConfigName);
             }
         }
         /// <summary>
         /// Formats each pattern with the file name, returns the first match that exists and is
         /// named filename, and otherwise returns null.
         /// </summary>
-        public FileInfo SearchConfig_A(IEnumerable<string> patterns, string filename)
+        public FileInfo SearchConfigFile(IEnumerable<string> patterns, string filename)
         {
             foreach (var pattern in patterns)
             {
@@ -68,7 +68,7 @@ namespace Scout.Common14.MaitreD
         /// Patterns are used without formatting; each match is taken as a directory and filename is
         /// appended to it.
         /// </summary>
-        public FileInfo SearchConfig_B(IEnumerable<string> patterns, string filename)
+        public FileInfo SearchConfigInDataDirectory(IEnumerable<string> patterns, string filename)
         {
             foreach (var pattern in patterns)
             {
