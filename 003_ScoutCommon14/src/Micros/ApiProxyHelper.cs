@@ -149,7 +149,7 @@ namespace Scout.Common14.Micros
                     return response;
                 }
 
-                System.Threading.Thread.Sleep(Convert.ToInt32(2000));
+                System.Threading.Thread.Sleep(2000);
             }
             throw new Exception("Unable to proxy request.");
         }

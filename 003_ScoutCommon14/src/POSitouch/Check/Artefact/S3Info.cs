@@ -41,7 +41,7 @@ namespace Scout.Common14.POSitouch.Check.Artefact
         public W32Info Download(AmazonS3Client client, DirectoryInfo directory)
         {
             // Overwriting an existing local file follows the S3FileInfo.CopyToLocal defaults.
-            var x = File.CopyToLocal($"{Path.Combine(directory.FullName, FileName)}");
+            var x = File.CopyToLocal(Path.Combine(directory.FullName, FileName));
             // Throws if any of the object ids is missing, because .Value is read on each nullable
             // one.
             return new W32Info(BucketName, ObjectContextId.Value, ObjectWorkspaceId.Value, ObjectId.Value, ObjectGroupId.Value, x, FileHash);
