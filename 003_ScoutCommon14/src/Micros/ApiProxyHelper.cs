@@ -21,7 +21,7 @@ namespace Scout.Common14.Micros
         private Guid ProxyId { get; set; }
         private AwsHelper AwsHelper { get; set; }
         /// <summary>
-        /// The shown code never sets or reads FillMock.
+        /// Nothing sets or reads FillMock.
         /// </summary>
         public bool? FillMock { get; set; }
         public ApiProxyHelper(string host, Guid proxyId, AwsConfig awsConfig)
