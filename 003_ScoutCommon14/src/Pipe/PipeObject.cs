@@ -14,7 +14,7 @@ namespace Scout.Common14.Pipe
     /// <summary>
     /// Each file raised by a source is answered with a digest result.
     /// </summary>
-    event Func<Enpoint.FileDigestData, Enpoint.FileDigestResult> OnFile;
+    event Func<Endpoint.FileDigestData, Endpoint.FileDigestResult> OnFile;
   }
 
   public interface IDestination
@@ -22,7 +22,7 @@ namespace Scout.Common14.Pipe
     /// <summary>
     /// Receives both the original file and the file to store under the key.
     /// </summary>
-    Enpoint.FileDigestResult OnFile(string key, FileInfo origin, FileInfo file);
+    Endpoint.FileDigestResult OnFile(string key, FileInfo origin, FileInfo file);
   }
 
   public interface IEndpoint

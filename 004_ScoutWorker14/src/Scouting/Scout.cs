@@ -1,7 +1,7 @@
 using Amazon.S3.Model;
 using Scout.Common14;
 using Scout.Common14.Aws;
-using Scout.Common14.Pipe.Enpoint;
+using Scout.Common14.Pipe.Endpoint;
 using Scout.Worker14.Jobs;
 using System;
 using System.IO;

@@ -113,7 +113,7 @@ namespace Scout.Worker14.Scouting.MaitreD
             return file.Name.ExtractFiscalDate(null);
         }
 
-        protected override W_Pipe.Enpoint.FileDigestResult OnFile(W_Pipe.Enpoint.FileDigestData data)
+        protected override W_Pipe.Endpoint.FileDigestResult OnFile(W_Pipe.Endpoint.FileDigestData data)
         {
             var w32 = data.Object as w_Artefact_Archive.W32Info;
 
@@ -126,12 +126,12 @@ namespace Scout.Worker14.Scouting.MaitreD
             }
             catch (Exception whatAGreatException)
             {
-                var response = new W_Pipe.Enpoint.FileDigestException("Unable to upload to AwsWorkspace.", whatAGreatException);
+                var response = new W_Pipe.Endpoint.FileDigestException("Unable to upload to AwsWorkspace.", whatAGreatException);
                 return response;
             }
 
             {
-                var response = new W_Pipe.Enpoint.WhitelistResult("Successfully uploaded to S3.");
+                var response = new W_Pipe.Endpoint.WhitelistResult("Successfully uploaded to S3.");
                 return response;
             }
         }
@@ -140,7 +140,7 @@ namespace Scout.Worker14.Scouting.MaitreD
         /// The failure ticket carries the original context and workspace ids from the artefact, not
         /// the current ones.
         /// </summary>
-        protected override W_Pipe.Enpoint.FileBlacklistResult OnBlackFile(W_Pipe.Enpoint.BlackFileDigestData data)
+        protected override W_Pipe.Endpoint.FileBlacklistResult OnBlackFile(W_Pipe.Endpoint.BlackFileDigestData data)
         {
             var w32 = data.Object as w_Artefact_Archive.W32Info;
 
@@ -173,13 +173,13 @@ namespace Scout.Worker14.Scouting.MaitreD
             }
             catch (Exception sideException)
             {
-                var response = new W_Pipe.Enpoint.BlacklistErrorResult("Unable to upload to AwsWorkspace.", sideException);
+                var response = new W_Pipe.Endpoint.BlacklistErrorResult("Unable to upload to AwsWorkspace.", sideException);
                 return response;
             }
 
 
             {
-                var response = new W_Pipe.Enpoint.BlacklistSuccessResult("Successfully uploaded to S3.");
+                var response = new W_Pipe.Endpoint.BlacklistSuccessResult("Successfully uploaded to S3.");
                 return response;
             }
         }

@@ -332,7 +332,7 @@ namespace Scout.Worker14.Scouting.MaitreD
             return (new DateTime(2099, 12, 31) - file.LastWriteTimeUtc).TotalMilliseconds;
         }
 
-        protected override W_Pipe.Enpoint.FileDigestResult OnFile(W_Pipe.Enpoint.FileDigestData data)
+        protected override W_Pipe.Endpoint.FileDigestResult OnFile(W_Pipe.Endpoint.FileDigestData data)
         {
             var w32 = data.Object as w_Artefact_FIBreadcrumb.W32Info;
 
@@ -346,12 +346,12 @@ namespace Scout.Worker14.Scouting.MaitreD
             }
             catch (Exception whatAGreatException)
             {
-                var response = new W_Pipe.Enpoint.FileDigestException("Unable to upload to AwsWorkspace.", whatAGreatException);
+                var response = new W_Pipe.Endpoint.FileDigestException("Unable to upload to AwsWorkspace.", whatAGreatException);
                 return response;
             }
 
             {
-                var response = new W_Pipe.Enpoint.WhitelistResult("Successfully uploaded to S3.");
+                var response = new W_Pipe.Endpoint.WhitelistResult("Successfully uploaded to S3.");
                 return response;
             }
         }
@@ -360,7 +360,7 @@ namespace Scout.Worker14.Scouting.MaitreD
         /// Records a failed file as a ticket whose body holds its exceptions; once saved, Filter
         /// excludes that hash for good.
         /// </summary>
-        protected override W_Pipe.Enpoint.FileBlacklistResult OnBlackFile(W_Pipe.Enpoint.BlackFileDigestData data)
+        protected override W_Pipe.Endpoint.FileBlacklistResult OnBlackFile(W_Pipe.Endpoint.BlackFileDigestData data)
         {
             var w32 = data.Object as w_Artefact_FIBreadcrumb.W32Info;
 
@@ -395,13 +395,13 @@ namespace Scout.Worker14.Scouting.MaitreD
             }
             catch (Exception sideException)
             {
-                var response = new W_Pipe.Enpoint.BlacklistErrorResult("Unable to upload to AwsWorkspace.", sideException);
+                var response = new W_Pipe.Endpoint.BlacklistErrorResult("Unable to upload to AwsWorkspace.", sideException);
                 return response;
             }
 
 
             {
-                var response = new W_Pipe.Enpoint.BlacklistSuccessResult("Successfully uploaded to S3.");
+                var response = new W_Pipe.Endpoint.BlacklistSuccessResult("Successfully uploaded to S3.");
                 return response;
             }
         }

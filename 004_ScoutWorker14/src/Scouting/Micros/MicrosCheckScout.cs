@@ -5,7 +5,7 @@ using Scout.Common14.Aws.Extensions;
 using Scout.Common14.Configuration.AppSettings;
 using Scout.Common14.MaitreD;
 using Scout.Common14.MaitreD.Archive.Artefact;
-using Scout.Common14.Pipe.Enpoint;
+using Scout.Common14.Pipe.Endpoint;
 using Scout.Worker14.Helpers;
 using Scout.Worker14.Jobs;
 using Scout.Worker14.Scout;

@@ -6,7 +6,7 @@ using Scout.Common14.MaitreD.Archive.Artefact;
 using Scout.Common14.MaitreD.Archive.Ticket;
 using Scout.Common14.MaitreD.Backoffice;
 using Scout.Common14.MaitreD.Backoffice.AwsOrphans;
-using Scout.Common14.Pipe.Enpoint;
+using Scout.Common14.Pipe.Endpoint;
 using Scout.Common14.Runtime.Stats;
 using Scout.Common14.Worker;
 using Scout.Common14.Worker.ECommerce;

@@ -1,6 +1,6 @@
 using System;
 
-namespace Scout.Common14.Pipe.Enpoint
+namespace Scout.Common14.Pipe.Endpoint
 {
     /// <summary>
     /// What a destination answers for a file: whitelisted (done), or an exception (to retry).

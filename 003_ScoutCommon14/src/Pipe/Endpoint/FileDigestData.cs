@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 
-namespace Scout.Common14.Pipe.Enpoint
+namespace Scout.Common14.Pipe.Endpoint
 {
     /// <summary>
     /// Copy is separate from File, so a digest can keep a second local copy.

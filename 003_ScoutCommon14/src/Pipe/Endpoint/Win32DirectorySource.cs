@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 
-namespace Scout.Common14.Pipe.Enpoint
+namespace Scout.Common14.Pipe.Endpoint
 {
     public delegate object Win32FileObjectProvider(FileInfo file);
     public delegate string Win32FileObjectKeyProvider(object @object);
