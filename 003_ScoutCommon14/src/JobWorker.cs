@@ -23,7 +23,7 @@ namespace Scout.Common14
         {
             for (var next = start; next != null; next = CurrentJob.Next)
             {
-                Trace.IndentLevel = (int)JobWorkerTraceIdents.Job;
+                Trace.IndentLevel = (int)JobWorkerTraceIndents.Job;
                 Trace.WriteLine(string.Format("{0:o} {1}", DateTime.UtcNow, next.Name));
                 var job = (TJob)Activator.CreateInstance(next);
                 job.Worker = (TJobWorker)this;

@@ -1,9 +1,9 @@
 namespace Scout.Common14
 {
   /// <summary>
-  /// Levels at which job worker traces are identified.
+  /// Levels at which job worker traces are indented.
   /// </summary>
-  public enum JobWorkerTraceIdents
+  public enum JobWorkerTraceIndents
   {
     Scheduler,
     Chain,
