@@ -166,7 +166,7 @@ namespace Scout.Common14
             {
                 // Trace is process-wide, so this indent level persists for later output from any
                 // caller.
-                Trace.IndentLevel = 3;
+                Trace.IndentLevel = (int)JobWorkerTraceIndents.ConcerningJob;
                 Trace.WriteLine(string.Format("Sleeping... ({0})", delay.ToString()));
                 // Delays over int.MaxValue ms (about 24.8 days) throw OverflowException.
                 System.Threading.Thread.Sleep(Convert.ToInt32(delay.TotalMilliseconds));
