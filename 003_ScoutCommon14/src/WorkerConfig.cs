@@ -109,12 +109,9 @@ namespace Scout.Common14 {
 
             set {
 
-                Guid? oldValue = _Id;
-                Guid? newValue = value;
-
                 // Nullable comparison, so null to null does not count as a change but null to a
                 // Guid does.
-                bool changed = oldValue != newValue;
+                bool changed = _Id != value;
 
                 if (changed)
                 {
