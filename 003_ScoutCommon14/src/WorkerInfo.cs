@@ -294,7 +294,7 @@ namespace Scout.Common14
       {
         bool valueChanged = false;
         lock (_POSLock)
-          if ((object)value != (object)_POS)
+          if (value != _POS)
           {
             _POS = value;
             valueChanged = true;
