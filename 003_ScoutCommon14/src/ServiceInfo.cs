@@ -17,13 +17,13 @@ namespace Scout.Common14
       { lock ( _DateLock )
           return _Date; }
 		  set
-      { bool flag = false;
+      { bool changed = false;
 		    lock ( _DateLock )
         { if ( value != _Date )
           { _Date = value;
-            flag  = true; } }
+            changed = true; } }
         // Raised after the lock is released, so handlers never run while holding it.
-        if ( flag )
+        if ( changed )
         { if ( Changed != null )
               Changed.Invoke(this);
           if ( DateChanged != null )
