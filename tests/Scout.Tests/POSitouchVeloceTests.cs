@@ -141,7 +141,7 @@ namespace Scout.Tests
             try
             {
                 var worker = StartWorker(Guid.NewGuid());
-                WaitFor(() => worker.JobWorker.CurrentJob is POSitouch_Guildelines__Tick);
+                WaitFor(() => worker.JobWorker.CurrentJob is POSitouch_Guidelines__Tick);
                 Assert.Equal("POSitouchGuidelines", worker.JobWorker.CurrentJob.Status);
 
                 File.AppendAllText(ini, "[Printers]\r\nPrinter00=kitchen\r\n");

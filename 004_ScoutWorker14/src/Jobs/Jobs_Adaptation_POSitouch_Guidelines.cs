@@ -6,16 +6,16 @@ using Scout.Common14.Aws;
 namespace Scout.Worker14.Jobs
 {
    [JobStatus("POSitouchGuidelines")]
-   public class POSitouch_Guildelines_Start : Job
+   public class POSitouch_Guidelines_Start : Job
    {
       public override System.Type Do()
       {
-         return typeof(POSitouch_Guildelines__Instanciate);
+         return typeof(POSitouch_Guidelines__Instanciate);
       }
    }
 
    [JobStatus("POSitouchGuidelines")]
-   public class POSitouch_Guildelines__Instanciate : Job
+   public class POSitouch_Guidelines__Instanciate : Job
    {
       public override System.Type Do()
       {
@@ -28,12 +28,12 @@ namespace Scout.Worker14.Jobs
          Context.POSitouch_BackOfficeConfigFileWatcher = new Win32FileWriteWatcher(Context.Environment.POSitouch.BackOfficeConfigFile.FullName);
          Context.FileWatchers.Add(Context.POSitouch_BackOfficeConfigFileWatcher);
 
-         return typeof(POSitouch_Guildelines__Tick);
+         return typeof(POSitouch_Guidelines__Tick);
       }
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__Tick : Job
+   public class POSitouch_Guidelines__Tick : Job
    {
       public override System.Type Do()
       {
@@ -43,7 +43,7 @@ namespace Scout.Worker14.Jobs
          // and choose Stop instead.
          if (Context.FileWatchers.Any(x => { return x.Started == false; }))
          {
-            _d = typeof(POSitouch_Guildelines__Start);
+            _d = typeof(POSitouch_Guidelines__Start);
          }
 
          // A write event counts only if the data on file really differs; otherwise the flag is
@@ -52,7 +52,7 @@ namespace Scout.Worker14.Jobs
          {
             if (Context.Environment.POSitouch.IsBackOfficeConfigDataDirtyAgainstFile())
             {
-               _d = typeof(POSitouch_Guildelines__Stop);
+               _d = typeof(POSitouch_Guidelines__Stop);
             }
             else
             {
@@ -64,7 +64,7 @@ namespace Scout.Worker14.Jobs
          {
             SleepBit();
 
-            _d = typeof(POSitouch_Guildelines__Tick);
+            _d = typeof(POSitouch_Guidelines__Tick);
          }
 
          return _d;
@@ -77,29 +77,29 @@ namespace Scout.Worker14.Jobs
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__Start : Job
+   public class POSitouch_Guidelines__Start : Job
    {
       public override System.Type Do()
       {
          Context.FileWatchers.ForEach(x => { x.Start(); });
 
-         return typeof(POSitouch_Guildelines__Tick);
+         return typeof(POSitouch_Guidelines__Tick);
       }
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__Stop : Job
+   public class POSitouch_Guidelines__Stop : Job
    {
       public override System.Type Do()
       {
          Context.FileWatchers.ForEach(x => { x.Stop(); });
 
-         return typeof(POSitouch_Guildelines__WaitForStopped_Tick);
+         return typeof(POSitouch_Guidelines__WaitForStopped_Tick);
       }
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__WaitForStopped_Tick : Job
+   public class POSitouch_Guidelines__WaitForStopped_Tick : Job
    {
       public override System.Type Do()
       {
@@ -108,15 +108,15 @@ namespace Scout.Worker14.Jobs
          {
             SleepMs(500);
 
-            return typeof(POSitouch_Guildelines__WaitForStopped_Tick);
+            return typeof(POSitouch_Guidelines__WaitForStopped_Tick);
          }
 
-         return typeof(POSitouch_Guildelines_End);
+         return typeof(POSitouch_Guidelines_End);
       }
    }
 
    [JobStatus("POSitouchGuidelines")]
-   public class POSitouch_Guildelines_End : Job
+   public class POSitouch_Guidelines_End : Job
    {
       public override System.Type Do()
       {

@@ -153,7 +153,7 @@ namespace Scout.Worker14.Jobs
 				if (Context.Environment.POSitouch.InboundDirectory != null)
 					return typeof(POSitouch_Scout_Start);
 				else
-					return typeof(POSitouch_Guildelines_Start);
+					return typeof(POSitouch_Guidelines_Start);
 			}
 			
 			if (Context.POS.Name == Common14.Micros.Constants.Name)
