@@ -13,11 +13,11 @@ namespace Scout.Worker14.Jobs
 	public class MaitreD_Scout_Start: Job
 	{
 		public override Type Do()
-			=> typeof (MaitreD_Scout__Instanciate);
+			=> typeof (MaitreD_Scout__Instantiate);
 	}
 	
 	[JobStatus("AdaptaterConnection")]
-	public class MaitreD_Scout__Instanciate: Job
+	public class MaitreD_Scout__Instantiate: Job
 	{
 		public override Type Do()
 		{

@@ -10,12 +10,12 @@ namespace Scout.Worker14.Jobs
    {
       public override System.Type Do()
       {
-         return typeof(POSitouch_Guidelines__Instanciate);
+         return typeof(POSitouch_Guidelines__Instantiate);
       }
    }
 
    [JobStatus("POSitouchGuidelines")]
-   public class POSitouch_Guidelines__Instanciate : Job
+   public class POSitouch_Guidelines__Instantiate : Job
    {
       public override System.Type Do()
       {

@@ -14,12 +14,12 @@ namespace Scout.Worker14.Jobs
    {
       public override System.Type Do()
       {
-         return typeof(POSitouch_Scout__Instanciate);
+         return typeof(POSitouch_Scout__Instantiate);
       }
    }
 
    [JobStatus("AdaptaterConnection")]
-   public class POSitouch_Scout__Instanciate : Job
+   public class POSitouch_Scout__Instantiate : Job
    {
       public override System.Type Do()
       {

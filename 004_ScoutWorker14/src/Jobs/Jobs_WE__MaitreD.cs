@@ -58,13 +58,13 @@ using Environment = Scout.Common14.MaitreD.Environment;
          // this order.
          Context.Environment.MaitreD.ArchiveDirectory = Helper.FindArchiveDirectory(Context.Environment.MaitreD.DataDirectory);
 
-         return typeof(WorkerEnvironment__MaitreD_FoorInterface);
+         return typeof(WorkerEnvironment__MaitreD_FloorInterface);
       }
    }
 
    [JobStatus("POSConfigAdaptation")]
    [JobOnException(typeof(WorkerEnvironment__Veloce_FindBackOfficeProcessInfo))]
-   public class WorkerEnvironment__MaitreD_FoorInterface : WorkerEnvironment__MaitreD_Base
+   public class WorkerEnvironment__MaitreD_FloorInterface : WorkerEnvironment__MaitreD_Base
    {
       /// <summary>
       /// Each lookup has its own try so that one missing directory or file does not stop the later
