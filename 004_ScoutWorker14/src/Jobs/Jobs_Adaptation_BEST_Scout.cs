@@ -37,13 +37,13 @@ namespace Scout.Worker14.Jobs
       public override Type Do()
       {
          // Tick may return the next delay in seconds; null falls back to 60.
-         int? input = ApiClient.Tick(Context.AwsContext, Context.AwsWorkspace);
+         int? delay = ApiClient.Tick(Context.AwsContext, Context.AwsWorkspace);
 
          Type to = null;
 
          if (to == null)
          {
-            SleepSeconds(input.HasValue ? input.GetValueOrDefault() : 60);
+            SleepSeconds(delay.HasValue ? delay.GetValueOrDefault() : 60);
 
             to = typeof(BEST_Scout_Tick);
          }

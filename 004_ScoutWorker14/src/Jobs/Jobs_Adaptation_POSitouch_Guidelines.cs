@@ -37,13 +37,13 @@ namespace Scout.Worker14.Jobs
    {
       public override System.Type Do()
       {
-         System.Type _d = null;
+         System.Type dest = null;
 
          // An unstarted watcher sends the loop to Start, but a dirty config can then override this
          // and choose Stop instead.
          if (Context.FileWatchers.Any(x => { return x.Started == false; }))
          {
-            _d = typeof(POSitouch_Guidelines__Start);
+            dest = typeof(POSitouch_Guidelines__Start);
          }
 
          // A write event counts only if the data on file really differs; otherwise the flag is
@@ -52,7 +52,7 @@ namespace Scout.Worker14.Jobs
          {
             if (Context.Environment.POSitouch.IsBackOfficeConfigDataDirtyAgainstFile())
             {
-               _d = typeof(POSitouch_Guidelines__Stop);
+               dest = typeof(POSitouch_Guidelines__Stop);
             }
             else
             {
@@ -60,14 +60,14 @@ namespace Scout.Worker14.Jobs
             }
          }
 
-         if (_d == null)
+         if (dest == null)
          {
             SleepBit();
 
-            _d = typeof(POSitouch_Guidelines__Tick);
+            dest = typeof(POSitouch_Guidelines__Tick);
          }
 
-         return _d;
+         return dest;
       }
 
       /// <summary>

@@ -104,7 +104,7 @@ namespace Scout.Worker14.Jobs
    {
       public override Type Do()
       {
-         Type input = null;
+         Type dest = null;
          List<IScout> s = Context.Scouts;
          List<Win32FileWriteWatcher> fws = Context.FileWatchers;
 
@@ -112,18 +112,18 @@ namespace Scout.Worker14.Jobs
          // check below runs last and can override any of them.
          if (s.Any(x => { return x.IsStarted == false && x.CanStart == true; }) || fws.Any(x => { return x.Started == false; }))
          {
-            input = typeof(POSitouch_Scout__Start);
+            dest = typeof(POSitouch_Scout__Start);
          }
          else if (s.Any(x => { return x.HasException == true; }))
          {
-            input = typeof(POSitouch_Scout__ResetWatcher);
+            dest = typeof(POSitouch_Scout__ResetWatcher);
          }
          else
          {
             // A scout dated before today is stopped, which lets it roll over to the new day.
             if (s.Any(x => { return x.Date < DateTime.Now.Date; }))
             {
-               input = typeof(POSitouch_Scout__StopWatcher);
+               dest = typeof(POSitouch_Scout__StopWatcher);
             }
          }
 
@@ -131,7 +131,7 @@ namespace Scout.Worker14.Jobs
          {
             if (Context.Environment.POSitouch.IsBackOfficeConfigDataDirtyAgainstFile())
             {
-               input = typeof(POSitouch_Scout__StopWatcher);
+               dest = typeof(POSitouch_Scout__StopWatcher);
             }
             else
             {
@@ -139,14 +139,14 @@ namespace Scout.Worker14.Jobs
             }
          }
 
-         if (input == null)
+         if (dest == null)
          {
             SleepBit();
 
-            input = typeof(POSitouch_Scout__Tick);
+            dest = typeof(POSitouch_Scout__Tick);
          }
 
-         return input;
+         return dest;
       }
    }
 
