@@ -14,11 +14,11 @@ namespace Scout.Worker14.Scouting {
         /// <summary>
         /// The file name is the SHA-256 of the id, so each id gets its own file.
         /// </summary>
-        private string IdSha25;
+        private string IdSha256;
 
         private FileInfo File {
             get {
-                return new FileInfo(Path.Combine(Win32Helper.PathOf(new string[] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "RESTOCK", "POSAdapter", "registry" }), IdSha25));
+                return new FileInfo(Path.Combine(Win32Helper.PathOf(new string[] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "RESTOCK", "POSAdapter", "registry" }), IdSha256));
             }
         }
 
@@ -29,7 +29,7 @@ namespace Scout.Worker14.Scouting {
         private Dictionary<string, DateTime?> Dict = new Dictionary<string, DateTime?>();
 
         public HashRegistry(string id) {
-            IdSha25 = Win32Helper.GetHashSha256(id);
+            IdSha256 = Win32Helper.GetHashSha256(id);
         }
 
         public bool Exists {
