@@ -13,7 +13,7 @@ namespace Scout.Worker14 {
         /// calls return the same list even if the bucket has changed.
         /// </summary>
         private List<S3Object> _Artefacts_and_Tickets;
-        public List<S3Object> Artefacts_and_Ticket() {
+        public List<S3Object> Artefacts_and_Tickets() {
             if (_Artefacts_and_Tickets == null)
                 _Artefacts_and_Tickets = AwsHelper.S3_ListObj(Context.Id.ToString(), new List<string>() { ".artefact", ".ticket" });
             return _Artefacts_and_Tickets;

@@ -151,7 +151,7 @@ namespace Scout.Worker14.Scouting {
 
                 // The listing is cached in the workspace, so both registries are rebuilt from the
                 // same snapshot.
-                var objects = AwsWorkspace.Artefacts_and_Ticket();
+                var objects = AwsWorkspace.Artefacts_and_Tickets();
                 var artefactEnding = "." + shapeName + ".artefact";
                 var ticketEnding = "." + shapeName + ".ticket";
                 foreach (var obj in objects) {
