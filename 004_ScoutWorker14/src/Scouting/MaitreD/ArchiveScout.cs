@@ -157,7 +157,7 @@ namespace Scout.Worker14.Scouting.MaitreD
 
             try
             {
-                var letmend = this.AwsWorkspace.AwsHelper.S3_Upload
+                var s3File = this.AwsWorkspace.AwsHelper.S3_Upload
                 (
                     key: ticket.ObjectFullName,
                     data: (object)data.Exceptions,
@@ -166,7 +166,7 @@ namespace Scout.Worker14.Scouting.MaitreD
                     // No need to configure the upload
                 );
 
-                var s3 = new w_Ticket_Archive.S3Info(letmend, null);
+                var s3 = new w_Ticket_Archive.S3Info(s3File, null);
 
                 Tickets.Add(s3);
                 Tickets.Save();

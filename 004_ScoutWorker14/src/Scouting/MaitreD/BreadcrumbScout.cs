@@ -377,7 +377,7 @@ namespace Scout.Worker14.Scouting.MaitreD
 
             try
             {
-                var letmend = this.AwsWorkspace.AwsHelper.S3_Upload
+                var s3File = this.AwsWorkspace.AwsHelper.S3_Upload
                 (
                     key: ticket.ObjectFullName,
                     data: (object)data.Exceptions,
@@ -386,7 +386,7 @@ namespace Scout.Worker14.Scouting.MaitreD
                     // No need to configure the upload
                 );
 
-                var s3 = new w_Ticket_FIBreadcrumb.S3Info(letmend, null);
+                var s3 = new w_Ticket_FIBreadcrumb.S3Info(s3File, null);
 
                 // If the ticket upload throws, no ticket is recorded, so the file can be offered
                 // again later.
