@@ -380,7 +380,7 @@ namespace Scout.Worker14.Scouting.MaitreD
                 var s3File = this.AwsWorkspace.AwsHelper.S3_Upload
                 (
                     key: ticket.ObjectFullName,
-                    data: (object)data.Exceptions,
+                    data: data.Exceptions,
                     tags: default(List<mF>),
                     meta: ticket.Metas.ToAwsMetas()
                     // No need to configure the upload

@@ -49,12 +49,12 @@ namespace Scout.Worker14.Scouting.Micros
 
         protected override string GetObjectKey(object @object)
         {
-            return ((W32Info)(@object as W32Info)).ObjectName;
+            return (@object as W32Info).ObjectName;
         }
 
         protected override void HandleHash(object @object,string hash)
 		{
-			((W32Info)(@object as W32Info)).UpdateFileHash(hash);
+			(@object as W32Info).UpdateFileHash(hash);
 		}
 
 		/// <summary>
