@@ -38,9 +38,8 @@ namespace Scout.Worker14.Jobs
             }
             else if (Context.Environment.Micros.ProxyMode.Relevant() == "emitter")
             {
-               // The emitter needs ProxyId to have a value; the cast requires AwsHelper to be an
-               // AwsClientsHolder, and otherwise it throws.
-               Context.MicrosApiClient = new ApiClient(Context.Environment.Micros.ServiceHost, Context.Environment.Micros.ProxyId.Value, ((AwsClientsHolder)Context.AwsContext.AwsHelper).AwsConfig);
+               // The emitter needs ProxyId to have a value.
+               Context.MicrosApiClient = new ApiClient(Context.Environment.Micros.ServiceHost, Context.Environment.Micros.ProxyId.Value, Context.AwsContext.AwsHelper.AwsConfig);
 
                return typeof(Micros_Scout_ProxyEmitter);
             }
