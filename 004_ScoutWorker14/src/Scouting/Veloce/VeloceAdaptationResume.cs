@@ -27,8 +27,7 @@ using File = System.IO.File;
 namespace Scout.Worker14.Scouting.Veloce
 {
     /// <summary>
-    /// Declares no members of its own, so everything it carries comes from AdaptationResume. The
-    /// many imports above are not used by this body and can be trimmed without changing behaviour.
+    /// Declares no members of its own, so everything it carries comes from AdaptationResume.
     /// </summary>
     public class VeloceAdaptationResume : AdaptationResume
     {
