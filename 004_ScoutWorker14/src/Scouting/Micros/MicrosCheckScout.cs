@@ -101,11 +101,11 @@ namespace Scout.Worker14.Scouting.Micros
 
         protected override FileBlacklistResult OnBlackFile(BlackFileDigestData data)
         {
-            var s3Info = data.Object as W32Info;
+            var w32Info = data.Object as W32Info;
             
             // The ticket keeps the original file's context, workspace and hash, so Filter also
             // skips content that already failed.
-            var ticket = new Ticket.W32Info(AwsContext.AwsHelper.Bucket, Config.Id.Value, s3Info.ObjectContextId.Value, s3Info.ObjectWorkspaceId.Value, Guid.NewGuid(), s3Info.File, s3Info.FileHash);
+            var ticket = new Ticket.W32Info(AwsContext.AwsHelper.Bucket, Config.Id.Value, w32Info.ObjectContextId.Value, w32Info.ObjectWorkspaceId.Value, Guid.NewGuid(), w32Info.File, w32Info.FileHash);
 
             try
             {
