@@ -6,16 +6,16 @@ using Scout.Common14.Aws;
 namespace Scout.Worker14.Jobs
 {
    [JobStatus("POSitouchGuidelines")]
-   public class POSitouch_Guildelines_Start : Job
+   public class POSitouch_Guidelines_Start : Job
    {
       public override System.Type Do()
       {
-         return typeof(POSitouch_Guildelines__Instanciate);
+         return typeof(POSitouch_Guidelines__Instantiate);
       }
    }
 
    [JobStatus("POSitouchGuidelines")]
-   public class POSitouch_Guildelines__Instanciate : Job
+   public class POSitouch_Guidelines__Instantiate : Job
    {
       public override System.Type Do()
       {
@@ -28,22 +28,22 @@ namespace Scout.Worker14.Jobs
          Context.POSitouch_BackOfficeConfigFileWatcher = new Win32FileWriteWatcher(Context.Environment.POSitouch.BackOfficeConfigFile.FullName);
          Context.FileWatchers.Add(Context.POSitouch_BackOfficeConfigFileWatcher);
 
-         return typeof(POSitouch_Guildelines__Tick);
+         return typeof(POSitouch_Guidelines__Tick);
       }
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__Tick : Job
+   public class POSitouch_Guidelines__Tick : Job
    {
       public override System.Type Do()
       {
-         System.Type _d = null;
+         System.Type dest = null;
 
          // An unstarted watcher sends the loop to Start, but a dirty config can then override this
          // and choose Stop instead.
          if (Context.FileWatchers.Any(x => { return x.Started == false; }))
          {
-            _d = typeof(POSitouch_Guildelines__Start);
+            dest = typeof(POSitouch_Guidelines__Start);
          }
 
          // A write event counts only if the data on file really differs; otherwise the flag is
@@ -52,7 +52,7 @@ namespace Scout.Worker14.Jobs
          {
             if (Context.Environment.POSitouch.IsBackOfficeConfigDataDirtyAgainstFile())
             {
-               _d = typeof(POSitouch_Guildelines__Stop);
+               dest = typeof(POSitouch_Guidelines__Stop);
             }
             else
             {
@@ -60,14 +60,14 @@ namespace Scout.Worker14.Jobs
             }
          }
 
-         if (_d == null)
+         if (dest == null)
          {
             SleepBit();
 
-            _d = typeof(POSitouch_Guildelines__Tick);
+            dest = typeof(POSitouch_Guidelines__Tick);
          }
 
-         return _d;
+         return dest;
       }
 
       /// <summary>
@@ -77,29 +77,29 @@ namespace Scout.Worker14.Jobs
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__Start : Job
+   public class POSitouch_Guidelines__Start : Job
    {
       public override System.Type Do()
       {
          Context.FileWatchers.ForEach(x => { x.Start(); });
 
-         return typeof(POSitouch_Guildelines__Tick);
+         return typeof(POSitouch_Guidelines__Tick);
       }
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__Stop : Job
+   public class POSitouch_Guidelines__Stop : Job
    {
       public override System.Type Do()
       {
          Context.FileWatchers.ForEach(x => { x.Stop(); });
 
-         return typeof(POSitouch_Guildelines__WaitForStopped_Tick);
+         return typeof(POSitouch_Guidelines__WaitForStopped_Tick);
       }
    }
 
    [JobStatus("POSitouchGuidelines", UserStatus.Loop)]
-   public class POSitouch_Guildelines__WaitForStopped_Tick : Job
+   public class POSitouch_Guidelines__WaitForStopped_Tick : Job
    {
       public override System.Type Do()
       {
@@ -108,15 +108,15 @@ namespace Scout.Worker14.Jobs
          {
             SleepMs(500);
 
-            return typeof(POSitouch_Guildelines__WaitForStopped_Tick);
+            return typeof(POSitouch_Guidelines__WaitForStopped_Tick);
          }
 
-         return typeof(POSitouch_Guildelines_End);
+         return typeof(POSitouch_Guidelines_End);
       }
    }
 
    [JobStatus("POSitouchGuidelines")]
-   public class POSitouch_Guildelines_End : Job
+   public class POSitouch_Guidelines_End : Job
    {
       public override System.Type Do()
       {
