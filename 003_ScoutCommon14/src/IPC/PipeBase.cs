@@ -38,12 +38,12 @@ namespace Scout.Common14.IPC
         private TFacilitator Facilitator;
 
         #region Implementation Abstract Contract
-        protected abstract TPipeStream Pipe_Instanciate(string key);
+        protected abstract TPipeStream Pipe_Instantiate(string key);
         protected abstract void Pipe_Connect(TPipeStream pipe);
         protected abstract void Pipe_OnConnectFailure(TPipeStream pipe, TData data);
         protected abstract void Pipe_Disconnect(TPipeStream pipe);
         protected abstract void Pipe_Trash(TPipeStream pipe);
-        protected abstract TFacilitator Facilitator_Instanciate(TPipeStream pipe);
+        protected abstract TFacilitator Facilitator_Instantiate(TPipeStream pipe);
         protected abstract void Facilitator_Trash(TFacilitator facilitator);
         protected abstract void Sync(TPipeStream pipe, TFacilitator facilitator, TData data);
         #endregion
@@ -111,12 +111,12 @@ namespace Scout.Common14.IPC
             }
             if (Pipe == null)
             {
-                try { Pipe = Pipe_Instanciate(Key); }
+                try { Pipe = Pipe_Instantiate(Key); }
                 catch (Exception) { Tick(); return; }
             }
             if (Pipe != null && Facilitator == null)
             {
-                try { Facilitator = Facilitator_Instanciate(Pipe); }
+                try { Facilitator = Facilitator_Instantiate(Pipe); }
                 catch (Exception) { Tick(); return; }
             }
             if (Pipe != null && !Pipe.IsConnected)

@@ -13,12 +13,12 @@ namespace Scout.Common14.IPC
     {
         public DateTime? LastRead { get; private set; }
         public PipeClient(string key, Func<T> connector) : base(key, connector) { }
-        protected override NamedPipeClientStream Pipe_Instanciate(string key)
+        protected override NamedPipeClientStream Pipe_Instantiate(string key)
         {
             // Connects to the local machine only ("."), with inbound direction only.
             return new NamedPipeClientStream(".", key, PipeDirection.In, PipeOptions.Asynchronous);
         }
-        protected override StreamReader Facilitator_Instanciate(NamedPipeClientStream pipe)
+        protected override StreamReader Facilitator_Instantiate(NamedPipeClientStream pipe)
         {
             return new StreamReader(pipe);
         }

@@ -19,7 +19,7 @@ namespace Scout.Common14.IPC
         public void Send(T data)
         {
         }
-        protected override NamedPipeServerStream Pipe_Instanciate(string key)
+        protected override NamedPipeServerStream Pipe_Instantiate(string key)
         {
             // Unix has neither message mode nor pipe ACLs.
             if (Win32Helper.IsUnix)
@@ -57,7 +57,7 @@ namespace Scout.Common14.IPC
                 pipeSecurity
             );
         }
-        protected override StreamWriter Facilitator_Instanciate(NamedPipeServerStream pipe)
+        protected override StreamWriter Facilitator_Instantiate(NamedPipeServerStream pipe)
         {
             return new StreamWriter(pipe);
         }
