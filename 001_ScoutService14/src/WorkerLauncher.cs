@@ -93,14 +93,6 @@ namespace Scout.Service14
             lock (StartLock)
             if (Active && WorkerExecutable.Exists)
             {
-                string executableName = WorkerExecutable.Name;
-                if (Debug && executableName.EndsWith(".exe"))
-                {
-                    executableName = executableName.Substring(0, executableName.Length - ".exe".Length) +
-                                     ".vshost.exe";
-                }
-
-                // The computed executableName is not used here; the full path is always launched.
                 var startInfo = new ProcessStartInfo {FileName = WorkerExecutable.FullName};
                 Process.Start(startInfo)?.Dispose();
             }
