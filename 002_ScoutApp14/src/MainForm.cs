@@ -498,11 +498,11 @@ namespace Scout.App14
                 }
                 // The dialog is 400x400 and centred horizontally at the top. For example, a form
                 // 1019 pixels wide gives x = 509 - 200 = 309.
-                var parameters = new Size(400, 400);
-                var location = new Point(this.Width / 2 - parameters.Width / 2, 0);
+                var size = new Size(400, 400);
+                var location = new Point(this.Width / 2 - size.Width / 2, 0);
                 // Both helpers are scoped with using, so they cover only this ShowDialog call.
                 using (new OffsetWinDialog(this) { PreferredOffset = location })
-                using (new SizeWinDialog(this) { PreferredSize = parameters })
+                using (new SizeWinDialog(this) { PreferredSize = size })
                 {
                     var result = folderBrowser.ShowDialog(this);
                     // Cancel leaves the current path untouched.
