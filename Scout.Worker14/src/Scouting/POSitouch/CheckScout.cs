@@ -1,17 +1,11 @@
-using amtc = Amazon.S3.Transfer.TransferUtilityConfig;
-using fi = System.IO.FileInfo;
-using m = Amazon.S3.Model;
 using mF = Amazon.S3.Model.Tag;
 using sc = Scout.Common14;
-using sd = System.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Scout.Common14.Aws;
-using u = Amazon.S3.Util.AmazonS3Util;
 using W32 = Scout.Common14;
-using W_Aws = Scout.Common14.Aws;
 using W_Pipe = Scout.Common14.Pipe;
 using w_Artefact_Check = Scout.Common14.POSitouch.Check.Artefact;
 using w_Ticket_Check = Scout.Common14.POSitouch.Check.Ticket;
